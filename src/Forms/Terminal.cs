@@ -9,7 +9,6 @@ using LORREVEX.Forms;
 using LORREVEX.Framework.Controls;
 using LORREVEX.Framework.Forms;
 using LORREVEX.Framework.Interface;
-using LORREVEX.Framework.Logger;
 using LORREVEX.Framework.Options;
 using LORREVEX.Framework.Tools;
 using LORREVEX.Options;

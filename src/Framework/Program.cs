@@ -9,9 +9,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Management;
 using LORREVEX.Tools;
-using LORREVEX.Hardware;
 using LORREVEX.RunTime;
-using LORREVEX.Framework.Const;
 using LORREVEX.Framework.Forms;
 using LORREVEX.Framework.Options;
 using LORREVEX.Framework.Interface;
@@ -165,7 +163,7 @@ namespace LORREVEX.Framework
 			
 			Instance = string.Empty;
 
-			InterfaceType = typeof(Interface);
+			InterfaceType = typeof(LORREVEX.Framework.Interface.Interface);
 			ScriptType = typeof(Script);
 			OptionsDialogType = typeof(OptionsDialog);
 			OptionsType = typeof (OptionsData);

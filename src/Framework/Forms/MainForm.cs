@@ -1,0 +1,418 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using LORREVEX.Framework.Options;
+using LORREVEX.Framework.WinFormsUI.Docking;
+
+namespace LORREVEX.Framework.Forms
+{
+	/// <summary>
+	/// The program's main window. It creates the cards from the loaded options, shows them in its
+	/// dock panel and routes the virtual interface by name to the card that answers it.
+	/// </summary>
+	public class MainForm : Form
+	{
+		private readonly List<Card> cards = new List<Card>();
+		private readonly NotifyIcon notifyIcon = new NotifyIcon();
+		private Exception interfaceDisabledReason;
+		private bool closeForced;
+
+		public MainForm()
+		{
+		}
+
+		public MainForm(Program program)
+		{
+			Program = program;
+			string name = program.GetType().Assembly.GetName().Name;
+			Text = program.Instance == string.Empty ? name : name + " - " + program.Instance;
+			Logger = new Logger(Path.Combine(program.DataPath, (program.Instance == string.Empty ? name : name + "." + program.Instance) + ".log"));
+			Trace = new Trace();
+
+			MenuStrip = new MenuStrip();
+			FileMenu = new ToolStripMenuItem("&File");
+			FileMenu.DropDownItems.Add("E&xit", null, delegate { Close(); });
+			MenuStrip.Items.Add(FileMenu);
+			DockPanel = new DockPanel { Dock = DockStyle.Fill };
+			Controls.Add(DockPanel);
+			Controls.Add(MenuStrip);
+			MainMenuStrip = MenuStrip;
+			Size = new Size(640, 480);
+
+			ShowInTaskbar = program.ShowInTaskBar;
+			TopMost = program.TopMost;
+			if (program.ToolWindow) FormBorderStyle = FormBorderStyle.SizableToolWindow;
+			notifyIcon.Text = Text;
+			notifyIcon.Icon = Icon;
+			notifyIcon.DoubleClick += delegate { Show(); Activate(); };
+			// The handle ties the form to the thread that made it, so other threads' calls are
+			// marshalled onto it even before it is shown.
+			CreateHandle();
+			if (program.ShowSplashScreen && program.ProductLogo != null) ShowSplashScreen(program.ProductLogo);
+		}
+
+		public Program Program { get; }
+		public Logger Logger { get; }
+		public Trace Trace { get; }
+		public OptionsData Options { get; private set; }
+		public DockPanel DockPanel { get; }
+		public IList<Card> Cards => cards.AsReadOnly();
+		protected MenuStrip MenuStrip { get; }
+		protected ToolStripMenuItem FileMenu { get; }
+
+		#region Options and presets
+
+		/// <summary>
+		/// Loads a setup file. With rethrow an error goes to the caller; without, it is logged and
+		/// shown, and the options stay as they were.
+		/// </summary>
+		public void LoadPresetFromFile(string fileName, bool rethrow)
+		{
+			try
+			{
+				LoadOptions(ReadOptions(File.ReadAllText(fileName)));
+			}
+			catch (Exception ex)
+			{
+				if (rethrow) throw;
+				LogException(ex);
+				MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+
+		/// <summary>
+		/// Loads the first of the program's presets.
+		/// </summary>
+		public void LoadDefaultOptionsPreset()
+		{
+			LoadOptions(ReadOptions(Program.Presets[0].Content));
+		}
+
+		/// <summary>
+		/// Loads the built-in options, as the options type makes them.
+		/// </summary>
+		public void LoadDefaultRessourcePreset()
+		{
+			LoadOptions((OptionsData)Activator.CreateInstance(Program.OptionsType));
+		}
+
+		public OptionsData ReadOptions(string content)
+		{
+			using (StringReader reader = new StringReader(content))
+			{
+				return (OptionsData)new XmlSerializer(Program.OptionsType).Deserialize(reader);
+			}
+		}
+
+		public string WriteOptions(OptionsData options)
+		{
+			using (StringWriter writer = new StringWriter())
+			{
+				new XmlSerializer(Program.OptionsType).Serialize(writer, options);
+				return writer.ToString();
+			}
+		}
+
+		/// <summary>
+		/// Replaces the cards by those the options describe.
+		/// </summary>
+		public void LoadOptions(OptionsData options)
+		{
+			DeinitializeCards();
+			Options = options;
+			CreateCards(options);
+			foreach (Card card in cards)
+			{
+				card.RegisterVirtualInterface();
+				card.Show(DockPanel);
+			}
+		}
+
+		/// <summary>
+		/// Creates the program's cards from its options with AddCard.
+		/// </summary>
+		protected virtual void CreateCards(OptionsData options)
+		{
+		}
+
+		protected void AddCard(Card card)
+		{
+			cards.Add(card);
+		}
+
+		private void DeinitializeCards()
+		{
+			foreach (Card card in cards)
+			{
+				try
+				{
+					card.Deinitialize();
+				}
+				catch (Exception ex)
+				{
+					LogException(ex);
+				}
+				if (card.Parent is TabPage page) page.Dispose();
+				card.Dispose();
+			}
+			cards.Clear();
+		}
+
+		private string DockContentFileName => Path.ChangeExtension(Logger.FileName, ".layout");
+
+		/// <summary>
+		/// Restores the window's place and its selected page as the program saved them beside
+		/// itself on exit, where there is such a file.
+		/// </summary>
+		public void LoadDefaultDockContentFromFile()
+		{
+			if (!File.Exists(DockContentFileName)) return;
+			string[] layout = File.ReadAllText(DockContentFileName).Split(';');
+			StartPosition = FormStartPosition.Manual;
+			Bounds = new Rectangle(int.Parse(layout[0]), int.Parse(layout[1]), int.Parse(layout[2]), int.Parse(layout[3]));
+			int page = int.Parse(layout[4]);
+			if (page < DockPanel.TabCount) DockPanel.SelectedIndex = page;
+		}
+
+		private void SaveDockContentToFile()
+		{
+			Rectangle bounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+			File.WriteAllText(DockContentFileName, string.Join(";", bounds.X, bounds.Y, bounds.Width, bounds.Height, DockPanel.SelectedIndex));
+		}
+
+		#endregion
+
+		#region Routing
+
+		/// <summary>
+		/// Reads and writes through the virtual interface: each card is asked (query) whether it
+		/// answers the name, and the first that does is called. Returns how many cards answered,
+		/// 0 or 1. Runs on the form's thread. Once the interface is disabled every call fails with
+		/// the reason.
+		/// </summary>
+		private int Route(Func<Card, bool, int> call)
+		{
+			if (interfaceDisabledReason != null)
+			{
+				throw new InvalidOperationException("The interface is disabled: " + interfaceDisabledReason.Message, interfaceDisabledReason);
+			}
+			return SafeInvoke(delegate
+			{
+				foreach (Card card in cards)
+				{
+					if (call(card, true) > 0) return call(card, false);
+				}
+				return 0;
+			});
+		}
+
+		public int SetValue(string name, string value, bool store, string caller)
+		{
+			return Route((card, query) => card.SetValue(name, value, query, store));
+		}
+
+		public int SetEvent(string name, bool store, string caller)
+		{
+			return Route((card, query) => card.SetEvent(name, query, store));
+		}
+
+		public int SetStream(string name, double[] value, bool store, string caller)
+		{
+			return Route((card, query) => card.SetStream(name, value, query, store));
+		}
+
+		public int SetStream(string name, string[] value, bool store, string caller)
+		{
+			return Route((card, query) => card.SetStream(name, value, query, store));
+		}
+
+		public int GetValue(string name, out string value, bool stored, string caller)
+		{
+			string result = string.Empty;
+			int qty = Route((card, query) => card.GetValue(name, out result, query, stored));
+			value = result;
+			return qty;
+		}
+
+		public int GetValue(string name, out double value, bool stored, string caller)
+		{
+			double result = -999999999;
+			int qty = Route((card, query) => card.GetValue(name, out result, query, stored));
+			value = result;
+			return qty;
+		}
+
+		public int GetStream(string name, out double[] value, bool stored, string caller)
+		{
+			double[] result = new double[0];
+			int qty = Route((card, query) => card.GetStream(name, out result, query, stored));
+			value = result;
+			return qty;
+		}
+
+		public int GetStream(string name, out string[] value, bool stored, string caller)
+		{
+			string[] result = new string[0];
+			int qty = Route((card, query) => card.GetStream(name, out result, query, stored));
+			value = result;
+			return qty;
+		}
+
+		public void DisableInterface(Exception reason)
+		{
+			interfaceDisabledReason = reason;
+			Text += " (interface disabled)";
+		}
+
+		#endregion
+
+		#region Invoke
+
+		/// <summary>
+		/// Runs the delegate on the form's thread and returns its result; its exception is thrown
+		/// again in the caller's thread.
+		/// </summary>
+		private T SafeInvoke<T>(Func<T> function)
+		{
+			if (!InvokeRequired) return function();
+			T result = default(T);
+			ExceptionDispatchInfo error = null;
+			Invoke(new VoidDelegate(delegate
+			{
+				try
+				{
+					result = function();
+				}
+				catch (Exception ex)
+				{
+					error = ExceptionDispatchInfo.Capture(ex);
+				}
+			}));
+			if (error != null) error.Throw();
+			return result;
+		}
+
+		public void SafeVoidInvoke(VoidDelegate d)
+		{
+			SafeInvoke(delegate { d(); return true; });
+		}
+
+		public string SafeStringInvoke(StringDelegate d)
+		{
+			return SafeInvoke(() => d());
+		}
+
+		public bool SafeBoolInvoke(BoolDelegate d)
+		{
+			return SafeInvoke(() => d());
+		}
+
+		#endregion
+
+		#region Window
+
+		public void LogException(Exception ex)
+		{
+			Logger.Log(GetType().ToString(), LogLevel.Error, ex);
+			Logger.Log(GetType().ToString(), LogLevel.ErrorTrace, ex.StackTrace);
+		}
+
+		/// <summary>
+		/// Embeds the window into the given parent window of this program at the given place; with
+		/// IntPtr.Zero, or a window that isn't the program's, it stays a window of its own.
+		/// </summary>
+		public void ShowToolmonitorEmbedded(IntPtr parent, int x, int y, int width, int height, bool border, bool visible)
+		{
+			Control parentControl = Control.FromHandle(parent);
+			if (parentControl == null) return;
+			TopLevel = false;
+			FormBorderStyle = border ? FormBorderStyle.Sizable : FormBorderStyle.None;
+			parentControl.Controls.Add(this);
+			Bounds = new Rectangle(x, y, width, height);
+			Visible = visible;
+		}
+
+		public void HideAllFlotingWindows()
+		{
+			foreach (Form form in OwnedForms) form.Hide();
+		}
+
+		public void ShowNotifyIcon()
+		{
+			notifyIcon.Visible = true;
+		}
+
+		private void ShowSplashScreen(Image logo)
+		{
+			Form splash = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.CenterScreen, ShowInTaskbar = false, TopMost = true, BackgroundImage = logo, ClientSize = logo.Size };
+			Timer timer = new Timer { Interval = 1500 };
+			timer.Tick += delegate { timer.Dispose(); splash.Close(); };
+			splash.Show();
+			timer.Start();
+		}
+
+		/// <summary>
+		/// Closes the program whatever its flags say, without asking.
+		/// </summary>
+		public void CloseProgram()
+		{
+			closeForced = true;
+			Close();
+		}
+
+		/// <summary>
+		/// A program that can't close, or hides on exit, only hides; otherwise the user is asked
+		/// unless NoConfirm is set.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			base.OnFormClosing(e);
+			if (closeForced || e.Cancel) return;
+			if (!Program.CanClose || Program.HideOnExit)
+			{
+				e.Cancel = true;
+				if (Program.HideOnExit) Hide();
+				return;
+			}
+			if (!Program.NoConfirm && MessageBox.Show(this, "Do you really want to exit?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+			{
+				e.Cancel = true;
+			}
+		}
+
+		/// <summary>
+		/// Ends the message loop that Program.MainLoop runs.
+		/// </summary>
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			if (Program.KeepWindowPositions) SaveDockContentToFile();
+			DeinitializeCards();
+			notifyIcon.Dispose();
+			base.OnFormClosed(e);
+			SetMonoThreadMainForm();
+			Application.ExitThread();
+		}
+
+		/// <summary>
+		/// Mono posts the quit of a message loop that has no main form to its first UI thread, so
+		/// a second program's loop would never end; with this form as the loop's main form the
+		/// quit reaches this thread. Does nothing on the .NET Framework.
+		/// </summary>
+		private void SetMonoThreadMainForm()
+		{
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
+			Type thread = typeof(Application).GetNestedType("MWFThread", flags);
+			if (thread == null) return;
+			object current = thread.GetProperty("Current", flags).GetValue(null, null);
+			ApplicationContext context = (ApplicationContext)thread.GetProperty("Context", flags).GetValue(current, null);
+			if (context != null && context.MainForm == null) context.MainForm = this;
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+namespace LORREVEX.Framework.TestManager
+{
+	/// <summary>
+	/// Registers the COM classes of an assembly as regasm does: a class key for each COM-visible
+	/// class, then the class's own ComRegisterFunction.
+	/// </summary>
+	public static class Compiler
+	{
+		public static void Register(string path, bool codebase)
+		{
+			Assembly assembly = Assembly.LoadFrom(path);
+			foreach (Type t in ComClasses(assembly))
+			{
+				using (RegistryKey classKey = Registry.ClassesRoot.CreateSubKey(@"CLSID\{" + t.GUID + "}"))
+				{
+					classKey.SetValue(string.Empty, t.FullName);
+					using (RegistryKey serverKey = classKey.CreateSubKey("InprocServer32"))
+					{
+						serverKey.SetValue(string.Empty, "mscoree.dll");
+						serverKey.SetValue("Class", t.FullName);
+						serverKey.SetValue("Assembly", assembly.FullName);
+						if (codebase) serverKey.SetValue("CodeBase", new Uri(path).AbsoluteUri);
+					}
+				}
+				Call<ComRegisterFunctionAttribute>(t);
+			}
+		}
+
+		public static void Unregister(string path)
+		{
+			foreach (Type t in ComClasses(Assembly.LoadFrom(path)))
+			{
+				Call<ComUnregisterFunctionAttribute>(t);
+				Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\{" + t.GUID + "}", false);
+			}
+		}
+
+		private static Type[] ComClasses(Assembly assembly)
+		{
+			return Array.FindAll(assembly.GetExportedTypes(), t => t.IsClass && !t.IsAbstract && Marshal.IsTypeVisibleFromCom(t) && t.GetConstructor(Type.EmptyTypes) != null);
+		}
+
+		private static void Call<T>(Type t) where T : Attribute
+		{
+			foreach (MethodInfo method in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (method.IsDefined(typeof(T), false)) method.Invoke(null, new object[] { t });
+			}
+		}
+	}
+}
