@@ -7,5 +7,9 @@ namespace LORREVEX.Options
 	/// </summary>
 	public class TelnetOptionsDialog : OptionsDialog
 	{
+		public TelnetOptionsDialog()
+		{
+			AddOptionsControl(new TerminalOptionsControl());
+		}
 	}
 }

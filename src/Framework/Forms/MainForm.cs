@@ -36,8 +36,23 @@ namespace LORREVEX.Framework.Forms
 
 			MenuStrip = new MenuStrip();
 			FileMenu = new ToolStripMenuItem("&File");
+			FileMenu.DropDownItems.Add("&Load setup...", null, delegate { LoadSetup(); });
+			FileMenu.DropDownItems.Add("&Save setup...", null, delegate { SaveSetup(); });
+			FileMenu.DropDownItems.Add("-");
 			FileMenu.DropDownItems.Add("E&xit", null, delegate { Close(); });
 			MenuStrip.Items.Add(FileMenu);
+			if (program.ShowSetupMenu)
+			{
+				SetupMenu = new ToolStripMenuItem("&Setup");
+				foreach (ProgramPresets preset in program.Presets)
+				{
+					ProgramPresets chosen = preset;
+					SetupMenu.DropDownItems.Add(preset.Name, null, delegate { LoadPreset(chosen); });
+				}
+				SetupMenu.DropDownItems.Add("-");
+				SetupMenu.DropDownItems.Add("&Options...", null, delegate { ShowOptionsDialog(); });
+				MenuStrip.Items.Add(SetupMenu);
+			}
 			DockPanel = new DockPanel { Dock = DockStyle.Fill };
 			Controls.Add(DockPanel);
 			Controls.Add(MenuStrip);
@@ -64,6 +79,7 @@ namespace LORREVEX.Framework.Forms
 		public IList<Card> Cards => cards.AsReadOnly();
 		protected MenuStrip MenuStrip { get; }
 		protected ToolStripMenuItem FileMenu { get; }
+		protected ToolStripMenuItem SetupMenu { get; }
 
 		#region Options and presets
 
@@ -93,6 +109,65 @@ namespace LORREVEX.Framework.Forms
 			LoadOptions(ReadOptions(Program.Presets[0].Content));
 		}
 
+		public void LoadPreset(ProgramPresets preset)
+		{
+			try
+			{
+				LoadOptions(ReadOptions(preset.Content));
+			}
+			catch (Exception ex)
+			{
+				LogException(ex);
+				MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+
+		/// <summary>
+		/// Writes the options to a setup file.
+		/// </summary>
+		public void SavePresetToFile(string fileName)
+		{
+			File.WriteAllText(fileName, WriteOptions(Options));
+		}
+
+		private void LoadSetup()
+		{
+			using (OpenFileDialog dialog = new OpenFileDialog { Filter = "Setup files (*.xml)|*.xml|All files|*.*" })
+			{
+				if (dialog.ShowDialog(this) == DialogResult.OK) LoadPresetFromFile(dialog.FileName, false);
+			}
+		}
+
+		private void SaveSetup()
+		{
+			using (SaveFileDialog dialog = new SaveFileDialog { Filter = "Setup files (*.xml)|*.xml|All files|*.*", DefaultExt = "xml" })
+			{
+				if (dialog.ShowDialog(this) != DialogResult.OK) return;
+				try
+				{
+					SavePresetToFile(dialog.FileName);
+				}
+				catch (Exception ex)
+				{
+					LogException(ex);
+					MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Shows the program's options dialog on the loaded options; OK changes them in place, so
+		/// the cards use the new values from their next use on.
+		/// </summary>
+		public void ShowOptionsDialog()
+		{
+			using (OptionsDialog dialog = (OptionsDialog)Activator.CreateInstance(Program.OptionsDialogType))
+			{
+				dialog.Options = Options;
+				dialog.ShowDialog(this);
+			}
+		}
+
 		/// <summary>
 		/// Loads the built-in options, as the options type makes them.
 		/// </summary>
@@ -119,10 +194,13 @@ namespace LORREVEX.Framework.Forms
 		}
 
 		/// <summary>
-		/// Replaces the cards by those the options describe.
+		/// Replaces the cards by those the options describe. The old cards are deinitialized
+		/// first; their pages go once the new ones are shown, so the dock panel is never empty
+		/// (Mono's tab control fails to paint a panel whose last page was removed).
 		/// </summary>
 		public void LoadOptions(OptionsData options)
 		{
+			List<Card> oldCards = new List<Card>(cards);
 			DeinitializeCards();
 			Options = options;
 			CreateCards(options);
@@ -130,6 +208,15 @@ namespace LORREVEX.Framework.Forms
 			{
 				card.RegisterVirtualInterface();
 				card.Show(DockPanel);
+			}
+			foreach (Card card in oldCards)
+			{
+				if (card.Parent is TabPage page)
+				{
+					DockPanel.TabPages.Remove(page);
+					page.Dispose();
+				}
+				card.Dispose();
 			}
 		}
 
@@ -157,8 +244,6 @@ namespace LORREVEX.Framework.Forms
 				{
 					LogException(ex);
 				}
-				if (card.Parent is TabPage page) page.Dispose();
-				card.Dispose();
 			}
 			cards.Clear();
 		}
