@@ -42,7 +42,17 @@ namespace LORREVEX.Framework.TestManager
 
 		private static Type[] ComClasses(Assembly assembly)
 		{
-			return Array.FindAll(assembly.GetExportedTypes(), t => t.IsClass && !t.IsAbstract && Marshal.IsTypeVisibleFromCom(t) && t.GetConstructor(Type.EmptyTypes) != null);
+			return Array.FindAll(assembly.GetExportedTypes(), t => t.IsClass && !t.IsAbstract && IsComVisible(t) && t.GetConstructor(Type.EmptyTypes) != null);
+		}
+
+		/// <summary>
+		/// The class's ComVisible, else its assembly's, else visible. Mono gives a class without a
+		/// Guid attribute no class id, so such a class is left out there.
+		/// </summary>
+		private static bool IsComVisible(Type t)
+		{
+			ComVisibleAttribute visible = (ComVisibleAttribute)(Attribute.GetCustomAttribute(t, typeof(ComVisibleAttribute), false) ?? Attribute.GetCustomAttribute(t.Assembly, typeof(ComVisibleAttribute)));
+			return (visible == null || visible.Value) && t.GUID != Guid.Empty;
 		}
 
 		private static void Call<T>(Type t) where T : Attribute
