@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using LORREVEX.Framework.Forms;
 using LORREVEX.Options;
 using Xunit;
 
@@ -74,7 +75,7 @@ namespace LORREVEX.Tests {
 				Assert.Equal(string.Empty, ((TelnetOptionsData)p.MainForm.Options).TerminalOptions.HostName);
 				p.MainForm.SafeVoidInvoke(items[0].PerformClick);
 				Assert.Equal("localhost", ((TelnetOptionsData)p.MainForm.Options).TerminalOptions.HostName);
-				Assert.Same(p.MainForm.Terminal, p.MainForm.Cards.Single());
+				Assert.Equal(new Card[] { p.MainForm.Terminal, p.MainForm.ScriptEngine }, p.MainForm.Cards);
 			}
 			var program = new TelnetProgram(new[] { "t8", saved, "-NOCONFIRM" });
 			var form = (LORREVEX.Forms.TelnetMainForm)program.ThreadedMainLoop();

@@ -35,7 +35,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void T1_StartsWithTheDefaultPresetInTheTerminalCard() {
 			using (var p = new RunningProgram("t1")) {
-				Assert.Same(p.MainForm.Terminal, p.MainForm.Cards.Single());
+				Assert.Equal(new Card[] { p.MainForm.Terminal, p.MainForm.ScriptEngine }, p.MainForm.Cards);
 				Assert.Equal("localhost", Options(p).TerminalOptions.HostName);
 				Assert.True(p.MainForm.Program.NoConfirm);
 				Assert.True(OnUiThread(p.MainForm, () => p.MainForm.Visible && p.MainForm.Terminal.Visible));

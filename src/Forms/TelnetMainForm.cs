@@ -17,10 +17,10 @@ namespace LORREVEX.Forms
 
 		protected override void CreateCards(OptionsData options)
 		{
-			base.CreateCards(options);
 			TelnetOptionsData telnetOptions = (TelnetOptionsData)options;
 			Terminal = new Terminal(Logger, Trace, telnetOptions.TerminalOptions, telnetOptions.RememberingComboBoxOptions);
 			AddCard(Terminal);
+			base.CreateCards(options);
 		}
 	}
 }

@@ -1,9 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using LORREVEX.Framework.Forms;
+using LORREVEX.Framework.Tools;
+
 namespace LORREVEX.Framework
 {
 	/// <summary>
-	/// The base of the user scripts that the script engine compiles.
+	/// The base of the user scripts that the script engine compiles: the script reaches the main
+	/// form's virtual interface, writes Debug lines to the script engine's trace box, and finds the
+	/// controls of the user screens.
 	/// </summary>
 	public class Script
 	{
+		private readonly Dictionary<string, Thread> threads = new Dictionary<string, Thread>();
+		private ScriptEngine scriptEngine;
+
+		public MainForm MainForm { get; private set; }
+
+		internal void Initialize(MainForm mainForm, ScriptEngine engine)
+		{
+			MainForm = mainForm;
+			scriptEngine = engine;
+		}
+
+		public int SetValue(string name, string value)
+		{
+			return MainForm.SetValue(name, value, false, "SetValue");
+		}
+
+		public int SetEvent(string name)
+		{
+			return MainForm.SetEvent(name, false, "SetEvent");
+		}
+
+		public string GetValue(string name)
+		{
+			string value;
+			MainForm.GetValue(name, out value, false, "GetValue");
+			return value;
+		}
+
+		public void Debug(string text)
+		{
+			scriptEngine.AddDebugLine(text);
+		}
+
+		/// <summary>
+		/// Whether the method of that name still runs on a thread of its own.
+		/// </summary>
+		public bool IsAlive(string name)
+		{
+			Thread thread;
+			lock (threads)
+			{
+				return threads.TryGetValue(name, out thread) && thread.IsAlive;
+			}
+		}
+
+		/// <summary>
+		/// Runs before the script engine stops the script.
+		/// </summary>
+		public virtual void Deinitialize()
+		{
+		}
+
+		/// <summary>
+		/// The generated UserScreenControls region gives the script its screens here.
+		/// </summary>
+		public virtual void InitializeUserScreenControls()
+		{
+		}
+
+		/// <summary>
+		/// A control of a user screen by its name as the generated code writes it, or the screen
+		/// itself for "Form".
+		/// </summary>
+		public object GetUserScreenControl(string userScreenName, string controlName)
+		{
+			foreach (UserScreenControls screen in MainForm.GetUserScreenControls())
+			{
+				if (screen.UserScreenName != userScreenName) continue;
+				if (controlName == "Form") return screen.Form;
+				foreach (Control control in screen.Controls)
+				{
+					if (StringTools.MakeNameCSharpConform(control.Name) == controlName) return control;
+				}
+			}
+			return null;
+		}
+
+		internal void Start(string name, MethodInfo method, object[] arguments, Action<Exception> onError)
+		{
+			Thread thread = new Thread(delegate()
+			{
+				try
+				{
+					method.Invoke(this, arguments);
+				}
+				catch (TargetInvocationException ex)
+				{
+					if (!(ex.InnerException is ThreadAbortException)) onError(ex);
+				}
+			}) { IsBackground = true, Name = name };
+			lock (threads)
+			{
+				threads[name] = thread;
+			}
+			thread.Start();
+		}
+
+		internal void Stop()
+		{
+			lock (threads)
+			{
+				foreach (Thread thread in threads.Values)
+				{
+					if (thread.IsAlive) thread.Abort();
+				}
+				threads.Clear();
+			}
+		}
 	}
 }

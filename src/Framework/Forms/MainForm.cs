@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using Microsoft.Win32;
 using LORREVEX.Framework.Options;
 using LORREVEX.Framework.WinFormsUI.Docking;
 
@@ -19,6 +20,7 @@ namespace LORREVEX.Framework.Forms
 	{
 		private readonly List<Card> cards = new List<Card>();
 		private readonly NotifyIcon notifyIcon = new NotifyIcon();
+		private readonly ToolStripStatusLabel lastErrorLabel = new ToolStripStatusLabel();
 		private Exception interfaceDisabledReason;
 		private bool closeForced;
 
@@ -53,9 +55,18 @@ namespace LORREVEX.Framework.Forms
 				SetupMenu.DropDownItems.Add("&Options...", null, delegate { ShowOptionsDialog(); });
 				MenuStrip.Items.Add(SetupMenu);
 			}
+			if (program.ShowScriptMenu)
+			{
+				ToolStripMenuItem scriptMenu = new ToolStripMenuItem("S&cript");
+				scriptMenu.DropDownItems.Add("&Script engine", null, delegate { ScriptEngine.Show(DockPanel); });
+				MenuStrip.Items.Add(scriptMenu);
+			}
 			DockPanel = new DockPanel { Dock = DockStyle.Fill };
+			StatusStrip statusStrip = new StatusStrip();
+			statusStrip.Items.Add(lastErrorLabel);
 			Controls.Add(DockPanel);
 			Controls.Add(MenuStrip);
+			Controls.Add(statusStrip);
 			MainMenuStrip = MenuStrip;
 			Size = new Size(640, 480);
 
@@ -127,6 +138,7 @@ namespace LORREVEX.Framework.Forms
 		/// </summary>
 		public void SavePresetToFile(string fileName)
 		{
+			if (ScriptEngine != null) ScriptEngine.OnPresetSave();
 			File.WriteAllText(fileName, WriteOptions(Options));
 		}
 
@@ -207,7 +219,8 @@ namespace LORREVEX.Framework.Forms
 			foreach (Card card in cards)
 			{
 				card.RegisterVirtualInterface();
-				card.Show(DockPanel);
+				// The script card is shown from the Script menu.
+				if (!(card is ScriptEngine)) card.Show(DockPanel);
 			}
 			foreach (Card card in oldCards)
 			{
@@ -221,11 +234,15 @@ namespace LORREVEX.Framework.Forms
 		}
 
 		/// <summary>
-		/// Creates the program's cards from its options with AddCard.
+		/// Creates the program's cards from its options with AddCard; the base adds the script
+		/// card.
 		/// </summary>
 		protected virtual void CreateCards(OptionsData options)
 		{
+			AddCard(new ScriptEngine(this, Logger, Trace, options.ScriptEngineOptions));
 		}
+
+		public ScriptEngine ScriptEngine => (ScriptEngine)cards.Find(card => card is ScriptEngine);
 
 		protected void AddCard(Card card)
 		{
@@ -405,6 +422,85 @@ namespace LORREVEX.Framework.Forms
 		{
 			Logger.Log(GetType().ToString(), LogLevel.Error, ex);
 			Logger.Log(GetType().ToString(), LogLevel.ErrorTrace, ex.StackTrace);
+			lastErrorLabel.Text = ex.Message;
+		}
+
+		/// <summary>
+		/// Clears the last error from the status bar.
+		/// </summary>
+		public void ClearLastError()
+		{
+			lastErrorLabel.Text = string.Empty;
+		}
+
+		/// <summary>
+		/// Keeps a text in the current user's registry below the program's key: the last part of
+		/// the path names the value, the parts before it the key. Returns whether it worked.
+		/// </summary>
+		public bool TrySaveToRegistry(string value, params string[] path)
+		{
+			try
+			{
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryKeyName(path)))
+				{
+					key.SetValue(path[path.Length - 1], value);
+				}
+				return true;
+			}
+			catch (Exception ex)
+			{
+				LogException(ex);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// A text that TrySaveToRegistry kept, or null.
+		/// </summary>
+		public string TryLoadFromRegistry(params string[] path)
+		{
+			try
+			{
+				using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKeyName(path)))
+				{
+					return key == null ? null : key.GetValue(path[path.Length - 1]) as string;
+				}
+			}
+			catch (Exception ex)
+			{
+				LogException(ex);
+				return null;
+			}
+		}
+
+		private string RegistryKeyName(string[] path)
+		{
+			return @"Software\LORREVEX\" + Program.GetType().Assembly.GetName().Name + "\\" + string.Join("\\", path, 0, path.Length - 1);
+		}
+
+		/// <summary>
+		/// The program's screens for the script's UserScreenControls: here the main window as
+		/// "MainForm" with its named controls, each name once.
+		/// </summary>
+		public List<UserScreenControls> GetUserScreenControls()
+		{
+			List<Control> controls = new List<Control>();
+			List<string> names = new List<string>();
+			AddNamedControls(this, controls, names);
+			return new List<UserScreenControls> { new UserScreenControls("MainForm", this, controls) };
+		}
+
+		private static void AddNamedControls(Control parent, List<Control> controls, List<string> names)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				if (!string.IsNullOrEmpty(control.Name) && !names.Contains(control.Name))
+				{
+					names.Add(control.Name);
+					controls.Add(control);
+				}
+				AddNamedControls(control, controls, names);
+			}
 		}
 
 		/// <summary>

@@ -11,15 +11,11 @@ using QWhale.Editor.Completion;
 using QWhale.Editor.Dialogs;
 using QWhale.Editor.TextSource;
 using QWhale.Syntax;
-using QWhale.Syntax.Lexer;
 using QWhale.Syntax.Parsers;
 using LORREVEX.Framework.Controls;
 using LORREVEX.Framework.Interface;
 using LORREVEX.Framework.Options;
-using LORREVEX.Framework.Plugin;
 using LORREVEX.Framework.Tools;
-using LORREVEX.Framework.Tools.UnitCalculations;
-using Telerik.WinControls;
 using Timer=System.Windows.Forms.Timer;
 
 namespace LORREVEX.Framework.Forms
@@ -918,7 +914,7 @@ namespace LORREVEX.Framework.Forms
     /// <summary>
     /// A null Text becomes an empty string.
     /// </summary>
-    private static string GetSyntaxEditorTextSafe(SyntaxEdit syntaxEdit)
+    private string GetSyntaxEditorTextSafe(SyntaxEdit syntaxEdit)
     {
       return syntaxEdit.Text ?? string.Empty;
     }

@@ -27,6 +27,27 @@ namespace LORREVEX.Framework.Options
 	[Serializable]
 	public class OptionsData : OptionsBase
 	{
+		public ScriptEngineOptions ScriptEngineOptions { get; set; } = new ScriptEngineOptions();
+	}
+
+	/// <summary>
+	/// The script card's state in the setup: the title and text of each added tab, the collapsed
+	/// lines of the base script and of each tab, and the trace box's height.
+	/// </summary>
+	[Serializable]
+	public class ScriptEngineOptions : CardParameter
+	{
+		public ScriptEngineOptions()
+		{
+			CardName = "ScriptEngine";
+			DefaultName = "Script";
+		}
+
+		public List<string> AddTabs { get; set; } = new List<string>();
+		public List<string> AddText { get; set; } = new List<string>();
+		public int[] BaseOutlines { get; set; } = new int[0];
+		public List<int[]> AddProjectOutlines { get; set; } = new List<int[]>();
+		public int TraceBoxHeight { get; set; } = 120;
 	}
 
 	/// <summary>
