@@ -37,6 +37,9 @@ namespace QWhale.Editor
             Multiline = true;
             WordWrap = false;
             AcceptsTab = true;
+            // The selection stays in view while a dialog has the focus, e.g. a found text. (Mono's
+            // text box also fails to hide a selection of text that has been replaced.)
+            HideSelection = false;
             ScrollBars = ScrollBars.Both;
             Font = new Font(FontFamily.GenericMonospace, 9);
             Source = new TextSource.TextSource(this);
@@ -46,10 +49,35 @@ namespace QWhale.Editor
         }
 
         public new Strings Lines { get; }
+
+        /// <summary>
+        /// Line ends become the platform's, so that positions in the text are those of the text
+        /// box. (Mono's text box also fails to take a new text while a selection stands in the old
+        /// one, so the selection goes first.)
+        /// </summary>
+        public override string Text
+        {
+            get { return base.Text; }
+            set
+            {
+                Select(0, 0);
+                base.Text = value == null ? null : WithPlatformLineEnds(value);
+            }
+        }
         public TextSource.TextSource Source { get; }
         public Selection Selection { get; }
         public Outlining Outlining { get; }
         public object Lexer { get; set; }
+
+        /// <summary>
+        /// Mono's text box counts each line end in a selection twice here; the selected text
+        /// itself is right.
+        /// </summary>
+        public override int SelectionLength
+        {
+            get { return SelectedText.Length; }
+            set { base.SelectionLength = value; }
+        }
 
         /// <summary>
         /// The caret as column (X) and line (Y).
@@ -93,9 +121,15 @@ namespace QWhale.Editor
         /// </summary>
         public void InsertBlock(string text)
         {
+            text = WithPlatformLineEnds(text);
             int start = SelectionStart;
             Text = Text.Remove(start, SelectionLength).Insert(start, text);
             Select(start + text.Length, 0);
+        }
+
+        private static string WithPlatformLineEnds(string text)
+        {
+            return text.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
         }
 
         public void SaveFile(string fileName)
@@ -177,6 +211,10 @@ namespace QWhale.Editor
         }
     }
 
+    /// <summary>
+    /// The selection, with the caret at its end as a search leaves it: a new start moves the
+    /// caret there, and a length of 0 leaves the caret where the selection ended.
+    /// </summary>
     public class Selection
     {
         private readonly SyntaxEdit edit;
@@ -189,13 +227,13 @@ namespace QWhale.Editor
         public int SelectionStart
         {
             get { return edit.SelectionStart; }
-            set { edit.SelectionStart = value; }
+            set { edit.Select(value, 0); }
         }
 
         public int SelectionLength
         {
             get { return edit.SelectionLength; }
-            set { edit.SelectionLength = value; }
+            set { edit.Select(value == 0 ? edit.SelectionStart + edit.SelectionLength : edit.SelectionStart, value); }
         }
 
         public void Delete()

@@ -39,9 +39,17 @@ namespace LORREVEX.Framework.Forms
 	}
 
 	/// <summary>
-	/// Handed to every card beside the Logger, for the calls that the main form's routing carries.
+	/// Handed to every card beside the Logger: it passes on each call that the main form's
+	/// routing carries, as the line a script would write for it, with the title of the card that
+	/// answered.
 	/// </summary>
 	public class Trace
 	{
+		public event Action<LORREVEX.Framework.Logging.TraceBoxMessage, string> Traced;
+
+		public void Add(LORREVEX.Framework.Logging.TraceBoxMessage message, string rootFormTitle)
+		{
+			if (Traced != null) Traced(message, rootFormTitle);
+		}
 	}
 }

@@ -7,6 +7,7 @@ using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Microsoft.Win32;
+using LORREVEX.Framework.Logging;
 using LORREVEX.Framework.Options;
 using LORREVEX.Framework.WinFormsUI.Docking;
 
@@ -21,6 +22,7 @@ namespace LORREVEX.Framework.Forms
 		private readonly List<Card> cards = new List<Card>();
 		private readonly NotifyIcon notifyIcon = new NotifyIcon();
 		private readonly ToolStripStatusLabel lastErrorLabel = new ToolStripStatusLabel();
+		private readonly ListBox traceList = new ListBox { Dock = DockStyle.Bottom, Height = 80, Name = "traceList" };
 		private Exception interfaceDisabledReason;
 		private bool closeForced;
 
@@ -65,8 +67,16 @@ namespace LORREVEX.Framework.Forms
 			StatusStrip statusStrip = new StatusStrip();
 			statusStrip.Items.Add(lastErrorLabel);
 			Controls.Add(DockPanel);
+			Controls.Add(new Splitter { Dock = DockStyle.Bottom });
+			Controls.Add(traceList);
 			Controls.Add(MenuStrip);
 			Controls.Add(statusStrip);
+			Trace.Traced += ShowTraced;
+			traceList.DoubleClick += delegate
+			{
+				TracedCall call = traceList.SelectedItem as TracedCall;
+				if (call != null) ScriptEngine.AddCode(call.Message, call.RootFormTitle);
+			};
 			MainMenuStrip = MenuStrip;
 			Size = new Size(640, 480);
 
@@ -297,7 +307,7 @@ namespace LORREVEX.Framework.Forms
 		/// 0 or 1. Runs on the form's thread. Once the interface is disabled every call fails with
 		/// the reason.
 		/// </summary>
-		private int Route(Func<Card, bool, int> call)
+		private int Route(Func<Card, bool, int> call, Designer.FunctionType functionType, string traceText)
 		{
 			if (interfaceDisabledReason != null)
 			{
@@ -307,36 +317,47 @@ namespace LORREVEX.Framework.Forms
 			{
 				foreach (Card card in cards)
 				{
-					if (call(card, true) > 0) return call(card, false);
+					if (call(card, true) == 0) continue;
+					int qty = call(card, false);
+					Trace.Add(new TraceBoxMessage(traceText, functionType), card.Text);
+					return qty;
 				}
 				return 0;
 			});
 		}
 
+		/// <summary>
+		/// A call as a script writes it, e.g. SetValue("Write", "ls").
+		/// </summary>
+		private static string TraceText(string caller, params string[] arguments)
+		{
+			return caller + "(" + string.Join(", ", Array.ConvertAll(arguments, argument => "\"" + argument.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")) + ")";
+		}
+
 		public int SetValue(string name, string value, bool store, string caller)
 		{
-			return Route((card, query) => card.SetValue(name, value, query, store));
+			return Route((card, query) => card.SetValue(name, value, query, store), Designer.FunctionType.SetValue, TraceText(caller, name, value ?? string.Empty));
 		}
 
 		public int SetEvent(string name, bool store, string caller)
 		{
-			return Route((card, query) => card.SetEvent(name, query, store));
+			return Route((card, query) => card.SetEvent(name, query, store), Designer.FunctionType.SetEvent, TraceText(caller, name));
 		}
 
 		public int SetStream(string name, double[] value, bool store, string caller)
 		{
-			return Route((card, query) => card.SetStream(name, value, query, store));
+			return Route((card, query) => card.SetStream(name, value, query, store), Designer.FunctionType.SetValue, TraceText(caller, name));
 		}
 
 		public int SetStream(string name, string[] value, bool store, string caller)
 		{
-			return Route((card, query) => card.SetStream(name, value, query, store));
+			return Route((card, query) => card.SetStream(name, value, query, store), Designer.FunctionType.SetValue, TraceText(caller, name));
 		}
 
 		public int GetValue(string name, out string value, bool stored, string caller)
 		{
 			string result = string.Empty;
-			int qty = Route((card, query) => card.GetValue(name, out result, query, stored));
+			int qty = Route((card, query) => card.GetValue(name, out result, query, stored), Designer.FunctionType.GetValue, TraceText(caller, name));
 			value = result;
 			return qty;
 		}
@@ -344,7 +365,7 @@ namespace LORREVEX.Framework.Forms
 		public int GetValue(string name, out double value, bool stored, string caller)
 		{
 			double result = -999999999;
-			int qty = Route((card, query) => card.GetValue(name, out result, query, stored));
+			int qty = Route((card, query) => card.GetValue(name, out result, query, stored), Designer.FunctionType.GetValue, TraceText(caller, name));
 			value = result;
 			return qty;
 		}
@@ -352,7 +373,7 @@ namespace LORREVEX.Framework.Forms
 		public int GetStream(string name, out double[] value, bool stored, string caller)
 		{
 			double[] result = new double[0];
-			int qty = Route((card, query) => card.GetStream(name, out result, query, stored));
+			int qty = Route((card, query) => card.GetStream(name, out result, query, stored), Designer.FunctionType.GetValue, TraceText(caller, name));
 			value = result;
 			return qty;
 		}
@@ -360,7 +381,7 @@ namespace LORREVEX.Framework.Forms
 		public int GetStream(string name, out string[] value, bool stored, string caller)
 		{
 			string[] result = new string[0];
-			int qty = Route((card, query) => card.GetStream(name, out result, query, stored));
+			int qty = Route((card, query) => card.GetStream(name, out result, query, stored), Designer.FunctionType.GetValue, TraceText(caller, name));
 			value = result;
 			return qty;
 		}
@@ -372,6 +393,27 @@ namespace LORREVEX.Framework.Forms
 		}
 
 		#endregion
+
+		/// <summary>
+		/// A traced call in the main window's trace list; a double click adds it to the script.
+		/// </summary>
+		private class TracedCall
+		{
+			public TraceBoxMessage Message;
+			public string RootFormTitle;
+
+			public override string ToString()
+			{
+				return RootFormTitle + ": " + Message.Text;
+			}
+		}
+
+		private void ShowTraced(TraceBoxMessage message, string rootFormTitle)
+		{
+			traceList.Items.Add(new TracedCall { Message = message, RootFormTitle = rootFormTitle });
+			if (traceList.Items.Count > 200) traceList.Items.RemoveAt(0);
+			traceList.TopIndex = traceList.Items.Count - 1;
+		}
 
 		#region Invoke
 
