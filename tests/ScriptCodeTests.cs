@@ -14,21 +14,9 @@ using Xunit;
 
 namespace LORREVEX.Tests {
 	public class ScriptCodeTests {
-		static List<T> All<T>(Control parent) where T : Control {
-			var found = new List<T>();
-			foreach (Control control in parent.Controls) {
-				if (control is T) found.Add((T)control);
-				found.AddRange(All<T>(control));
-			}
-			return found;
-		}
+		static SyntaxEdit Tab(RunningProgram p, string title) => Ui.All<DockForm>(p.MainForm.ScriptEngine).Single(form => form.Text == title).Controls.OfType<SyntaxEdit>().Single();
 
-		static ToolStripItem MenuItem(Form form, string text) =>
-			form.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(menu => menu.DropDownItems.Cast<ToolStripItem>()).Single(item => item.Text == text);
-
-		static SyntaxEdit Tab(RunningProgram p, string title) => All<DockForm>(p.MainForm.ScriptEngine).Single(form => form.Text == title).Controls.OfType<SyntaxEdit>().Single();
-
-		static void Compile(RunningProgram p) => p.MainForm.SafeVoidInvoke(() => MenuItem(p.MainForm.ScriptEngine, "&Compile").PerformClick());
+		static void Compile(RunningProgram p) => p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm.ScriptEngine, "&Compile").PerformClick());
 
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
@@ -59,7 +47,7 @@ namespace LORREVEX.Tests {
 				p.Raise("Open");
 				p.Set("Write", "ls \"-a\"");
 				p.Read("History");
-				ListBox traceList = All<ListBox>(p.MainForm).Single(list => list.Name == "traceList");
+				ListBox traceList = Ui.All<ListBox>(p.MainForm).Single(list => list.Name == "traceList");
 				object[] traced = traceList.Items.Cast<object>().ToArray();
 				Assert.Equal(new[] { "Terminal: SetEvent(\"Open\")", "Terminal: SetValue(\"Write\", \"ls \\\"-a\\\"\")", "Terminal: GetValue(\"History\")" }, traced.Select(line => line.ToString()));
 
@@ -106,10 +94,10 @@ namespace LORREVEX.Tests {
 			using (var p = new RunningProgram("s5")) {
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				p.MainForm.SafeVoidInvoke(() => {
-					MenuItem(p.MainForm, "&Script engine").PerformClick();
+					Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
 					Tab(p, "Script").Text = "namespace LORREVEX { public partial class UserScript { public string BoxName() { return MainForm.historyTextBox.Name; } } }";
-					MenuItem(engine, "Add &user screen controls").PerformClick();
-					MenuItem(engine, "Add &user screen controls").PerformClick();
+					Ui.MenuItem(engine, "Add &user screen controls").PerformClick();
+					Ui.MenuItem(engine, "Add &user screen controls").PerformClick();
 				});
 				string region = Tab(p, "UserScreenControls").Text;
 				Assert.Equal(1, Count(region, "#region UserScreenControls"));
@@ -125,28 +113,28 @@ namespace LORREVEX.Tests {
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				SyntaxEdit editor = Tab(p, "Script");
 				p.MainForm.SafeVoidInvoke(() => {
-					MenuItem(p.MainForm, "&Script engine").PerformClick();
+					Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
 					editor.Text = "alpha beta" + Environment.NewLine + "gamma";
 					editor.Text = "alpha beta" + Environment.NewLine + "gamma delta";
-					MenuItem(engine, "&Undo").PerformClick();
+					Ui.MenuItem(engine, "&Undo").PerformClick();
 				});
 				Assert.Equal("alpha beta" + Environment.NewLine + "gamma", editor.Text);
-				p.MainForm.SafeVoidInvoke(() => MenuItem(engine, "&Redo").PerformClick());
+				p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(engine, "&Redo").PerformClick());
 				Assert.Equal("alpha beta" + Environment.NewLine + "gamma delta", editor.Text);
 
 				p.MainForm.SafeVoidInvoke(() => editor.Select(0, 0));
-				Answer(p, MenuItem(engine, "&Search..."), "Search", "gamma");
+				Answer(p, Ui.MenuItem(engine, "&Search..."), "Search", "gamma");
 				Assert.Equal(new[] { ("alpha beta" + Environment.NewLine).Length, 5 }, new[] { editor.SelectionStart, editor.SelectionLength });
-				Answer(p, MenuItem(engine, "&Go to line..."), "Go to line", "1");
+				Answer(p, Ui.MenuItem(engine, "&Go to line..."), "Go to line", "1");
 				Assert.Equal(0, editor.SelectionStart);
-				Answer(p, MenuItem(engine, "Code s&nippets..."), "Code snippets", "Debug(\"\");");
+				Answer(p, Ui.MenuItem(engine, "Code s&nippets..."), "Code snippets", "Debug(\"\");");
 				Assert.StartsWith("Debug(\"\");alpha", editor.Text);
-				Answer(p, MenuItem(engine, "R&eplace..."), "Replace", "beta", "BETA");
+				Answer(p, Ui.MenuItem(engine, "R&eplace..."), "Replace", "beta", "BETA");
 				Assert.Contains("alpha BETA", editor.Text);
 
 				// The syntax settings are kept in the registry.
 				Registry.CurrentUser.DeleteSubKeyTree(@"Software\LORREVEX\Telnet\Toolmonitors", false);
-				IAsyncResult settings = p.MainForm.BeginInvoke(new MethodInvoker(MenuItem(engine, "&Syntax settings...").PerformClick));
+				IAsyncResult settings = p.MainForm.BeginInvoke(new MethodInvoker(Ui.MenuItem(engine, "&Syntax settings...").PerformClick));
 				Form dialog = null;
 				Wait.Until(() => (dialog = Application.OpenForms.OfType<DlgSyntaxSettings>().FirstOrDefault()) != null && dialog.Visible, "the syntax settings");
 				p.MainForm.SafeVoidInvoke(dialog.AcceptButton.PerformClick);
@@ -161,7 +149,7 @@ namespace LORREVEX.Tests {
 					editor.Select(2, 0);
 					typeof(Control).GetMethod("OnHelpRequested", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new HelpEventArgs(System.Drawing.Point.Empty) });
 				});
-				Assert.Contains(All<TraceBox>(engine).Single().Items.Cast<string>(), line => line.EndsWith("Request help for: System.String"));
+				Assert.Contains(Ui.All<TraceBox>(engine).Single().Items.Cast<string>(), line => line.EndsWith("Request help for: System.String"));
 			}
 		}
 	}

@@ -37,33 +37,17 @@ namespace LORREVEX
 }
 ";
 
-		static List<T> All<T>(Control parent) where T : Control {
-			var found = new List<T>();
-			foreach (Control control in parent.Controls) {
-				if (control is T) found.Add((T)control);
-				found.AddRange(All<T>(control));
-			}
-			return found;
-		}
-
-		static SyntaxEdit BaseEditor(RunningProgram p) => All<SyntaxEdit>(p.MainForm.ScriptEngine).First();
-		static string[] Trace(RunningProgram p) => All<TraceBox>(p.MainForm.ScriptEngine).Single().Items.Cast<string>().ToArray();
-
-		static ToolStripItem MenuItem(Form form, string text) {
-			foreach (ToolStripMenuItem menu in form.MainMenuStrip.Items)
-				foreach (ToolStripItem item in menu.DropDownItems)
-					if (item.Text == text) return item;
-			throw new ArgumentException(text);
-		}
+		static SyntaxEdit BaseEditor(RunningProgram p) => Ui.All<SyntaxEdit>(p.MainForm.ScriptEngine).First();
+		static string[] Trace(RunningProgram p) => Ui.All<TraceBox>(p.MainForm.ScriptEngine).Single().Items.Cast<string>().ToArray();
 
 		/// <summary>
 		/// Puts the script into the base editor and compiles it from the card's menu.
 		/// </summary>
 		static void Compile(RunningProgram p, string script) {
 			p.MainForm.SafeVoidInvoke(() => {
-				MenuItem(p.MainForm, "&Script engine").PerformClick();
+				Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
 				BaseEditor(p).Text = script;
-				MenuItem(p.MainForm.ScriptEngine, "&Compile").PerformClick();
+				Ui.MenuItem(p.MainForm.ScriptEngine, "&Compile").PerformClick();
 			});
 		}
 
@@ -163,7 +147,7 @@ namespace LORREVEX
 			using (var p = new RunningProgram("s7")) {
 				p.MainForm.SafeVoidInvoke(() => p.MainForm.LoadPresetFromFile(setup, true));
 				p.MainForm.SafeVoidInvoke(() => {
-					SyntaxEdit extra = All<SyntaxEdit>(p.MainForm.ScriptEngine)[1];
+					SyntaxEdit extra = Ui.All<SyntaxEdit>(p.MainForm.ScriptEngine)[1];
 					extra.Text = tab;
 					extra.Outlining.Collapse(6);
 					p.MainForm.SavePresetToFile(setup);
@@ -171,8 +155,8 @@ namespace LORREVEX
 			}
 			using (var p = new RunningProgram("s7", "")) {
 				p.MainForm.SafeVoidInvoke(() => p.MainForm.LoadPresetFromFile(setup, true));
-				p.MainForm.SafeVoidInvoke(() => MenuItem(p.MainForm, "&Script engine").PerformClick());
-				SyntaxEdit extra = All<SyntaxEdit>(p.MainForm.ScriptEngine)[1];
+				p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm, "&Script engine").PerformClick());
+				SyntaxEdit extra = Ui.All<SyntaxEdit>(p.MainForm.ScriptEngine)[1];
 				Wait.Until(() => extra.Outlining.IsCollapsed(6), "the outline to be restored");
 				Assert.Equal(tab, extra.Text);
 				Assert.Equal(3, p.ReadDouble("Twice2"));
@@ -185,7 +169,7 @@ namespace LORREVEX
 		public void S8_LaunchDebuggerReportsTheMissingClrDebugger() {
 			using (var p = new RunningProgram("s8")) {
 				Compile(p, Script);
-				p.MainForm.SafeVoidInvoke(() => MenuItem(p.MainForm.ScriptEngine, "&Launch debugger").PerformClick());
+				p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm.ScriptEngine, "&Launch debugger").PerformClick());
 				Assert.Contains("Can't find the CLR-Debugger", File.ReadAllText(p.LogFile));
 			}
 		}

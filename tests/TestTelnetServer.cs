@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using LORREVEX.Forms;
 using LORREVEX.Framework.Interface;
 using Xunit;
@@ -69,6 +70,24 @@ namespace LORREVEX.Tests {
 		public void Dispose() {
 			if (client != null) client.Close();
 			listener.Stop();
+		}
+	}
+
+	public static class Ui {
+		public static List<T> All<T>(Control parent) where T : Control {
+			var found = new List<T>();
+			foreach (Control control in parent.Controls) {
+				if (control is T) found.Add((T)control);
+				found.AddRange(All<T>(control));
+			}
+			return found;
+		}
+
+		public static ToolStripItem MenuItem(Form form, string text) {
+			foreach (ToolStripMenuItem menu in form.MainMenuStrip.Items)
+				foreach (ToolStripItem item in menu.DropDownItems)
+					if (item.Text == text) return item;
+			throw new ArgumentException(text);
 		}
 	}
 
