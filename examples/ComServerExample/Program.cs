@@ -45,7 +45,7 @@ namespace LORREVEX.Examples {
 			WaitFor(telnet, "$ ");
 			telnet.Clear();
 			telnet.Send("echo hello from COM");
-			WaitFor(telnet, "hello from COM\r\n");
+			WaitFor(telnet, "\r\nhello from COM");
 			Console.WriteLine("History:" + Environment.NewLine + telnet.GetHistory());
 
 			telnetServer.Close();
