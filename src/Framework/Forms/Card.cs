@@ -37,14 +37,12 @@ namespace LORREVEX.Framework.Forms
 		{
 			Logger = logger;
 			Trace = trace;
-			CardParameter = cardParameter;
 			Name = name;
 			Text = cardParameter.DefaultName ?? name;
 		}
 
 		public Logger Logger { get; }
 		public Trace Trace { get; }
-		public CardParameter CardParameter { get; }
 		public IList<string> VirtualInterfaceNames => virtualInterfaceNames.AsReadOnly();
 
 		/// <summary>

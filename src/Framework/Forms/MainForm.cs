@@ -38,30 +38,30 @@ namespace LORREVEX.Framework.Forms
 			Logger = new Logger(Path.Combine(program.DataPath, (program.Instance == string.Empty ? name : name + "." + program.Instance) + ".log"));
 			Trace = new Trace();
 
-			MenuStrip = new MenuStrip();
-			FileMenu = new ToolStripMenuItem("&File");
-			FileMenu.DropDownItems.Add("&Load setup...", null, delegate { LoadSetup(); });
-			FileMenu.DropDownItems.Add("&Save setup...", null, delegate { SaveSetup(); });
-			FileMenu.DropDownItems.Add("-");
-			FileMenu.DropDownItems.Add("E&xit", null, delegate { Close(); });
-			MenuStrip.Items.Add(FileMenu);
+			MenuStrip menuStrip = new MenuStrip();
+			ToolStripMenuItem fileMenu = new ToolStripMenuItem("&File");
+			fileMenu.DropDownItems.Add("&Load setup...", null, delegate { LoadSetup(); });
+			fileMenu.DropDownItems.Add("&Save setup...", null, delegate { SaveSetup(); });
+			fileMenu.DropDownItems.Add("-");
+			fileMenu.DropDownItems.Add("E&xit", null, delegate { Close(); });
+			menuStrip.Items.Add(fileMenu);
 			if (program.ShowSetupMenu)
 			{
-				SetupMenu = new ToolStripMenuItem("&Setup");
+				ToolStripMenuItem setupMenu = new ToolStripMenuItem("&Setup");
 				foreach (ProgramPresets preset in program.Presets)
 				{
 					ProgramPresets chosen = preset;
-					SetupMenu.DropDownItems.Add(preset.Name, null, delegate { LoadPreset(chosen); });
+					setupMenu.DropDownItems.Add(preset.Name, null, delegate { LoadPreset(chosen); });
 				}
-				SetupMenu.DropDownItems.Add("-");
-				SetupMenu.DropDownItems.Add("&Options...", null, delegate { ShowOptionsDialog(); });
-				MenuStrip.Items.Add(SetupMenu);
+				setupMenu.DropDownItems.Add("-");
+				setupMenu.DropDownItems.Add("&Options...", null, delegate { ShowOptionsDialog(); });
+				menuStrip.Items.Add(setupMenu);
 			}
 			if (program.ShowScriptMenu)
 			{
 				ToolStripMenuItem scriptMenu = new ToolStripMenuItem("S&cript");
 				scriptMenu.DropDownItems.Add("&Script engine", null, delegate { ScriptEngine.Show(DockPanel); });
-				MenuStrip.Items.Add(scriptMenu);
+				menuStrip.Items.Add(scriptMenu);
 			}
 			DockPanel = new DockPanel { Dock = DockStyle.Fill };
 			StatusStrip statusStrip = new StatusStrip();
@@ -69,7 +69,7 @@ namespace LORREVEX.Framework.Forms
 			Controls.Add(DockPanel);
 			Controls.Add(new Splitter { Dock = DockStyle.Bottom });
 			Controls.Add(traceList);
-			Controls.Add(MenuStrip);
+			Controls.Add(menuStrip);
 			Controls.Add(statusStrip);
 			Trace.Traced += ShowTraced;
 			traceList.DoubleClick += delegate
@@ -77,7 +77,7 @@ namespace LORREVEX.Framework.Forms
 				TracedCall call = traceList.SelectedItem as TracedCall;
 				if (call != null) ScriptEngine.AddCode(call.Message, call.RootFormTitle);
 			};
-			MainMenuStrip = MenuStrip;
+			MainMenuStrip = menuStrip;
 			Size = new Size(640, 480);
 
 			ShowInTaskbar = program.ShowInTaskBar;
@@ -98,9 +98,6 @@ namespace LORREVEX.Framework.Forms
 		public OptionsData Options { get; private set; }
 		public DockPanel DockPanel { get; }
 		public IList<Card> Cards => cards.AsReadOnly();
-		protected MenuStrip MenuStrip { get; }
-		protected ToolStripMenuItem FileMenu { get; }
-		protected ToolStripMenuItem SetupMenu { get; }
 
 		#region Options and presets
 
