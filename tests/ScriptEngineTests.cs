@@ -134,6 +134,15 @@ namespace LORREVEX
 		}
 
 		[Fact]
+		public void S3_ScriptReadsTheTerminalsNumbers() {
+			using (var p = new RunningProgram("s3numbers")) {
+				Compile(p, Script.Replace("\"History\"", "\"KeywordTimeout\""));
+				p.Set("KeywordTimeout", "2500");
+				Assert.Equal("2500", p.Read("Answer"));
+			}
+		}
+
+		[Fact]
 		public void S7_ScriptsAreKeptInTheSetupAndTheBaseScriptFile() {
 			string setup;
 			string tab = Script.Replace("Gain", "Gain2").Replace("Samples", "Samples2").Replace("Words", "Words2").Replace("Last", "Last2").Replace("Title", "Title2").Replace("void Take", "void Take2").Replace("Twice", "Twice2").Replace("Fail", "Fail2").Replace("Nap", "Nap2").Replace("Echo", "Echo2").Replace("Talk", "Talk2").Replace("Answer", "Answer2");

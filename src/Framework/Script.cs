@@ -17,30 +17,30 @@ namespace LORREVEX.Framework
 	{
 		private readonly Dictionary<string, Thread> threads = new Dictionary<string, Thread>();
 		private ScriptEngine scriptEngine;
-
-		public MainForm MainForm { get; private set; }
+		private MainForm mainForm;
 
 		internal void Initialize(MainForm mainForm, ScriptEngine engine)
 		{
-			MainForm = mainForm;
+			this.mainForm = mainForm;
 			scriptEngine = engine;
 		}
 
 		public int SetValue(string name, string value)
 		{
-			return MainForm.SetValue(name, value, false, "SetValue");
+			return mainForm.SetValue(name, value, false, "SetValue");
 		}
 
 		public int SetEvent(string name)
 		{
-			return MainForm.SetEvent(name, false, "SetEvent");
+			return mainForm.SetEvent(name, false, "SetEvent");
 		}
 
 		public string GetValue(string name)
 		{
 			string value;
-			MainForm.GetValue(name, out value, false, "GetValue");
-			return value;
+			if (mainForm.GetValue(name, out value, false, "GetValue") > 0) return value;
+			double number;
+			return mainForm.GetValue(name, out number, false, "GetValue") > 0 ? number.ToString() : value;
 		}
 
 		public void Debug(string text)
@@ -80,7 +80,7 @@ namespace LORREVEX.Framework
 		/// </summary>
 		public object GetUserScreenControl(string userScreenName, string controlName)
 		{
-			foreach (UserScreenControls screen in MainForm.GetUserScreenControls())
+			foreach (UserScreenControls screen in mainForm.GetUserScreenControls())
 			{
 				if (screen.UserScreenName != userScreenName) continue;
 				if (controlName == "Form") return screen.Form;
