@@ -70,6 +70,7 @@ namespace LORREVEX.Tests {
 
 				((TelnetOptionsData)p.MainForm.Options).RememberingComboBoxOptions.Items.Add("uname -a");
 				p.MainForm.SafeVoidInvoke(() => p.MainForm.SavePresetToFile(saved));
+				new System.Xml.XmlDocument().Load(saved);
 
 				p.MainForm.SafeVoidInvoke(items[2].PerformClick);
 				Assert.Equal(string.Empty, ((TelnetOptionsData)p.MainForm.Options).TerminalOptions.HostName);

@@ -90,6 +90,30 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
+		public void S4_StreamCallsLeaveNoTraceThatBreaksTheScript() {
+			using (var p = new RunningProgram("s4streams")) {
+				p.MainForm.SafeVoidInvoke(() => {
+					Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
+					Tab(p, "Script").Text = "namespace LORREVEX { public partial class UserScript : LORREVEX.TELNET.TelnetScript { public double[] Levels = { 1 }; } }";
+				});
+				Compile(p);
+				double[] levels;
+				Assert.Equal(1, p.MainForm.GetStream("Levels", out levels, false, "GetStream"));
+				Assert.Equal(1, p.MainForm.SetStream("Levels", new[] { 2.0 }, false, "SetStream"));
+				ListBox traceList = Ui.All<ListBox>(p.MainForm).Single(list => list.Name == "traceList");
+				MethodInfo doubleClick = typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+				p.MainForm.SafeVoidInvoke(() => {
+					foreach (object line in traceList.Items.Cast<object>().ToArray()) {
+						traceList.SelectedItem = line;
+						doubleClick.Invoke(traceList, new object[] { EventArgs.Empty });
+					}
+				});
+				Compile(p);
+				Assert.Equal(0, p.ReadDouble("ScriptHasErrors"));
+			}
+		}
+
+		[Fact]
 		public void S5_UserScreenControlsRegionCompilesAndHandsTheControls() {
 			using (var p = new RunningProgram("s5")) {
 				ScriptEngine engine = p.MainForm.ScriptEngine;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Microsoft.Win32;
@@ -141,12 +142,12 @@ namespace LORREVEX.Framework.Forms
 		}
 
 		/// <summary>
-		/// Writes the options to a setup file.
+		/// Writes the options to a setup file, in UTF-16 as its declaration says.
 		/// </summary>
 		public void SavePresetToFile(string fileName)
 		{
 			if (ScriptEngine != null) ScriptEngine.OnPresetSave();
-			File.WriteAllText(fileName, WriteOptions(Options));
+			File.WriteAllText(fileName, WriteOptions(Options), Encoding.Unicode);
 		}
 
 		private void LoadSetup()
@@ -301,7 +302,8 @@ namespace LORREVEX.Framework.Forms
 		/// <summary>
 		/// Reads and writes through the virtual interface: each card is asked (query) whether it
 		/// answers the name, and the first that does is called. Returns how many cards answered,
-		/// 0 or 1. Runs on the form's thread. Once the interface is disabled every call fails with
+		/// 0 or 1. Runs on the form's thread. A call without a trace text (a stream's, whose values
+		/// no script line repeats) is not traced. Once the interface is disabled every call fails with
 		/// the reason.
 		/// </summary>
 		private int Route(Func<Card, bool, int> call, Designer.FunctionType functionType, string traceText)
@@ -316,7 +318,7 @@ namespace LORREVEX.Framework.Forms
 				{
 					if (call(card, true) == 0) continue;
 					int qty = call(card, false);
-					Trace.Add(new TraceBoxMessage(traceText, functionType), card.Text);
+					if (traceText != null) Trace.Add(new TraceBoxMessage(traceText, functionType), card.Text);
 					return qty;
 				}
 				return 0;
@@ -343,12 +345,12 @@ namespace LORREVEX.Framework.Forms
 
 		public int SetStream(string name, double[] value, bool store, string caller)
 		{
-			return Route((card, query) => card.SetStream(name, value, query, store), Designer.FunctionType.SetValue, TraceText(caller, name));
+			return Route((card, query) => card.SetStream(name, value, query, store), Designer.FunctionType.SetValue, null);
 		}
 
 		public int SetStream(string name, string[] value, bool store, string caller)
 		{
-			return Route((card, query) => card.SetStream(name, value, query, store), Designer.FunctionType.SetValue, TraceText(caller, name));
+			return Route((card, query) => card.SetStream(name, value, query, store), Designer.FunctionType.SetValue, null);
 		}
 
 		public int GetValue(string name, out string value, bool stored, string caller)
@@ -370,7 +372,7 @@ namespace LORREVEX.Framework.Forms
 		public int GetStream(string name, out double[] value, bool stored, string caller)
 		{
 			double[] result = new double[0];
-			int qty = Route((card, query) => card.GetStream(name, out result, query, stored), Designer.FunctionType.GetValue, TraceText(caller, name));
+			int qty = Route((card, query) => card.GetStream(name, out result, query, stored), Designer.FunctionType.GetValue, null);
 			value = result;
 			return qty;
 		}
@@ -378,7 +380,7 @@ namespace LORREVEX.Framework.Forms
 		public int GetStream(string name, out string[] value, bool stored, string caller)
 		{
 			string[] result = new string[0];
-			int qty = Route((card, query) => card.GetStream(name, out result, query, stored), Designer.FunctionType.GetValue, TraceText(caller, name));
+			int qty = Route((card, query) => card.GetStream(name, out result, query, stored), Designer.FunctionType.GetValue, null);
 			value = result;
 			return qty;
 		}
