@@ -1,7 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using LORREVEX.Framework.Forms;
 using LORREVEX.Framework.LogicDesigner;
@@ -140,6 +143,17 @@ namespace LORREVEX.Tests {
 			var dimGray = (ColorHelper)((DefaultValueAttribute)typeof(LogicDesignerConfig).GetProperty("CommentsForeColorHelper").GetCustomAttribute(typeof(DefaultValueAttribute))).Value;
 			Assert.Equal(new[] { Color.DimGray.R, Color.DimGray.G, Color.DimGray.B }, new[] { dimGray.R, dimGray.G, dimGray.B });
 			Assert.Equal(new[] { dimGray.R, dimGray.G, dimGray.B }, new[] { defaults.CommentsForeColorHelper.R, defaults.CommentsForeColorHelper.G, defaults.CommentsForeColorHelper.B });
+		}
+
+		[Fact]
+		public void F2_DesignerConfigWithNodesIsSerialized() {
+			var designer = new LogicDesignerConfig();
+			designer.LogicNodeConfigs.Add(new LowNode(null).ToConfig());
+			var serializer = new DataContractSerializer(typeof(LogicDesignerConfig));
+			var stream = new MemoryStream();
+			serializer.WriteObject(stream, designer);
+			stream.Position = 0;
+			Assert.Equal(LogicNodeType.Low, ((LogicDesignerConfig)serializer.ReadObject(stream)).LogicNodeConfigs.Single().Type);
 		}
 	}
 }

@@ -23,14 +23,17 @@ namespace LORREVEX.Framework.LogicDesigner
 
     public enum SetValueType
     {
+        None
     }
 
     public enum EdgeMode
     {
+        None
     }
 
     public enum FlipFlopType
     {
+        None
     }
 
     /// <summary>
