@@ -18,6 +18,22 @@ namespace LORREVEX.Tests {
 
 		static void Compile(RunningProgram p) => p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm.ScriptEngine, "&Compile").PerformClick());
 
+		static ListBox TraceList(RunningProgram p) => Ui.All<ListBox>(p.MainForm).Single(list => list.Name == "traceList");
+
+		/// <summary>
+		/// Double-clicks each line of the main window's trace list in turn, as a user adds them.
+		/// </summary>
+		static void DoubleClick(RunningProgram p, IEnumerable<object> lines) {
+			ListBox traceList = TraceList(p);
+			MethodInfo doubleClick = typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+			foreach (object line in lines) {
+				p.MainForm.SafeVoidInvoke(() => {
+					traceList.SelectedItem = line;
+					doubleClick.Invoke(traceList, new object[] { EventArgs.Empty });
+				});
+			}
+		}
+
 		static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
 		/// <summary>
@@ -47,18 +63,11 @@ namespace LORREVEX.Tests {
 				p.Raise("Open");
 				p.Set("Write", "ls \"-a\"");
 				p.Read("History");
-				ListBox traceList = Ui.All<ListBox>(p.MainForm).Single(list => list.Name == "traceList");
-				object[] traced = traceList.Items.Cast<object>().ToArray();
+				object[] traced = TraceList(p).Items.Cast<object>().ToArray();
 				Assert.Equal(new[] { "Terminal: SetEvent(\"Open\")", "Terminal: SetValue(\"Write\", \"ls \\\"-a\\\"\")", "Terminal: GetValue(\"History\")" }, traced.Select(line => line.ToString()));
 
 				// A double click on a traced line adds it; the same line again only shows it.
-				MethodInfo doubleClick = typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
-				foreach (object line in traced.Concat(traced)) {
-					p.MainForm.SafeVoidInvoke(() => {
-						traceList.SelectedItem = line;
-						doubleClick.Invoke(traceList, new object[] { EventArgs.Empty });
-					});
-				}
+				DoubleClick(p, traced.Concat(traced));
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				p.MainForm.SafeVoidInvoke(() => {
 					engine.AddCode(new TraceBoxMessage("public void Alarm()", Designer.FunctionType.RemoteEvent), "Remote");
@@ -100,14 +109,7 @@ namespace LORREVEX.Tests {
 				double[] levels;
 				Assert.Equal(1, p.MainForm.GetStream("Levels", out levels, false, "GetStream"));
 				Assert.Equal(1, p.MainForm.SetStream("Levels", new[] { 2.0 }, false, "SetStream"));
-				ListBox traceList = Ui.All<ListBox>(p.MainForm).Single(list => list.Name == "traceList");
-				MethodInfo doubleClick = typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
-				p.MainForm.SafeVoidInvoke(() => {
-					foreach (object line in traceList.Items.Cast<object>().ToArray()) {
-						traceList.SelectedItem = line;
-						doubleClick.Invoke(traceList, new object[] { EventArgs.Empty });
-					}
-				});
+				DoubleClick(p, TraceList(p).Items.Cast<object>().ToArray());
 				Compile(p);
 				Assert.Equal(0, p.ReadDouble("ScriptHasErrors"));
 			}
