@@ -66,6 +66,9 @@ namespace LORREVEX.Tests {
 				com.InitEx(true, false, true, false, true, false, string.Empty, "other", false, false, false, false, "host", string.Empty, string.Empty);
 				Assert.Same(telnet, com.TelnetInterface);
 				Assert.Equal("t11", telnet.MainForm.Program.Instance);
+				// A second client gets the same class factory, so it drives the same program.
+				Guid classId = typeof(TelnetComServerInterface).GUID, factoryId = typeof(IClassFactory).GUID;
+				Assert.Equal(0, CoGetClassObject(ref classId, CLSCTX.LOCAL_SERVER, IntPtr.Zero, ref factoryId, out pointer));
 
 				telnet.SetHostName(server.HostName);
 				telnet.OpenSession();

@@ -147,9 +147,10 @@ namespace LORREVEX.TELNET {
 
         private void PreMessageLoop() {
             Guid g = new Guid(TelnetComServerInterface.ClassId);
-            // Registered suspended so no client is served before CoResumeClassObjects makes every
-            // class available together.
-            int result = ComNative.CoRegisterClassObject(ref g, new TelnetComServerClassFactory(), CLSCTX.LOCAL_SERVER, REGCLS.SUSPENDED, out cookieSimpleObj);
+            // Registered for multiple use, so every client shares this server and its program, and
+            // suspended so no client is served before CoResumeClassObjects makes every class
+            // available together.
+            int result = ComNative.CoRegisterClassObject(ref g, new TelnetComServerClassFactory(), CLSCTX.LOCAL_SERVER, REGCLS.MULTIPLEUSE | REGCLS.SUSPENDED, out cookieSimpleObj);
             if (result != 0)
                 throw new ApplicationException("CoRegisterClassObject failed w/err 0x" + result.ToString("X"));
 

@@ -2,7 +2,8 @@
  * Stand-in for the part of the Windows COM runtime (ole32) and of the thread message queue
  * (user32, kernel32) that a COM local server calls, for running it under Mono, which has
  * neither. It keeps the class objects registered in this process and a message queue per
- * thread. It is not COM: no other process, no marshalling, no windows.
+ * thread; a class object registered for single use serves one client only. It is not COM: no
+ * other process, no marshalling, no windows.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -25,6 +26,8 @@ struct IUnknown { IUnknownVtbl *vtbl; };
 #define CO_E_OBJNOTREG ((HRESULT)0x800401FB)
 #define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
 #define E_OUTOFMEMORY ((HRESULT)0x8007000E)
+#define REGCLS_MULTIPLEUSE 1
+#define REGCLS_MULTI_SEPARATE 2
 #define REGCLS_SUSPENDED 4
 #define WM_QUIT 0x0012
 
@@ -33,6 +36,7 @@ typedef struct ClassObject {
 	IUnknown *object;
 	uint32_t cookie;
 	int suspended;
+	int singleUse, used;
 	struct ClassObject *next;
 } ClassObject;
 
@@ -74,6 +78,7 @@ HRESULT CoRegisterClassObject(const GUID *clsid, IUnknown *object, uint32_t cont
 	entry->object = object;
 	entry->cookie = *cookie = ++lastCookie;
 	entry->suspended = (flags & REGCLS_SUSPENDED) != 0;
+	entry->singleUse = (flags & (REGCLS_MULTIPLEUSE | REGCLS_MULTI_SEPARATE)) == 0;
 	entry->next = classes;
 	classes = entry;
 	pthread_mutex_unlock(&lock);
@@ -114,7 +119,8 @@ HRESULT CoGetClassObject(const GUID *clsid, uint32_t context, void *serverInfo, 
 	*object = NULL;
 	pthread_mutex_lock(&lock);
 	for (ClassObject *entry = classes; entry; entry = entry->next) {
-		if (!entry->suspended && memcmp(&entry->clsid, clsid, sizeof(GUID)) == 0) {
+		if (!entry->suspended && !entry->used && memcmp(&entry->clsid, clsid, sizeof(GUID)) == 0) {
+			entry->used = entry->singleUse;
 			found = entry->object;
 			found->vtbl->AddRef(found);
 			break;
