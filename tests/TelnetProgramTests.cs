@@ -62,6 +62,17 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
+		public void T1_AMainFormThatCannotBeMadeEndsTheWaitForIt() {
+			// Form has no constructor taking a Program, so MainLoop fails before there is a main form.
+			var program = new TelnetProgram { MainFormType = typeof(Form) };
+			var start = System.Threading.Tasks.Task.Run(() => program.ThreadedMainLoop());
+			UnhandledExceptions dialog = null;
+			Wait.Until(() => (dialog = Application.OpenForms.OfType<UnhandledExceptions>().FirstOrDefault()) != null, "the error dialog");
+			dialog.Invoke(new Action(dialog.Close));
+			Assert.IsType<ApplicationException>(Assert.Throws<AggregateException>(() => start.Wait(10000)).InnerException);
+		}
+
+		[Fact]
 		public void T1_ProgramFlagsShapeTheMainWindow() {
 			var program = new TelnetProgram { CanClose = false, HideOnStartup = true, TopMost = true, ToolWindow = true, ShowInTaskBar = false, ShowSplashScreen = false };
 			MainForm form = program.ThreadedMainLoop();

@@ -239,8 +239,8 @@ namespace LORREVEX.Framework
 
 		/// <summary>
 		/// Starts MainLoop on its own STA thread, as Windows Forms requires, and blocks until that
-		/// thread has assigned MainForm. The thread is a background thread, so it does not keep the
-		/// process alive on its own.
+		/// thread has assigned MainForm, or throws once the thread has ended without one. The thread
+		/// is a background thread, so it does not keep the process alive on its own.
 		/// </summary>
 		public MainForm ThreadedMainLoop()
 		{
@@ -249,10 +249,11 @@ namespace LORREVEX.Framework
 			trd.SetApartmentState(ApartmentState.STA);
 			trd.Start();
 			
-			while (MainForm == null)
+			while (MainForm == null && trd.IsAlive)
 			{
 				Thread.Sleep(10);
 			}
+			if (MainForm == null) throw new ApplicationException("The main form could not be started");
 			return MainForm;
 		}
 
