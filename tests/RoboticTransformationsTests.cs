@@ -54,6 +54,9 @@ namespace LORREVEX.Tests {
 
 			double[,] m = SystemTransformations.CalculateRotationMatrix(new VectorLine(p, new Point3D(1, 0, 0)), new VectorLine(p, new Point3D(0, 0, 2)));
 			Near(new Point3D(0, 0, 1), SystemTransformations.RotatePoint(new Point3D(1, 0, 0), m));
+			// The product of the unit (1,1,1) directions rounds to just past 1: no turn, not NaN.
+			var d = new Point3D(1, 1, 1);
+			Near(d, SystemTransformations.RotatePoint(d, SystemTransformations.CalculateRotationMatrix(new VectorLine(p, d), new VectorLine(p, d))));
 
 			double[] angles = SystemTransformations.GetRotationAngles(MatrixOperations.GetRotationMatrixZ(Math.PI / 6));
 			Near(0, angles[0]);
@@ -163,6 +166,7 @@ namespace LORREVEX.Tests {
 			VectorLine line = VectorLine.GetVectorLine(new Point3D(1, 1, 1), new Point3D(3, 1, 1));
 			Near(new Point3D(2, 0, 0), line.DirectionVector);
 			Near(90, line.CalcAngle(new VectorLine(x, y)));
+			Near(0, new VectorLine(x, new Point3D(1, 1, 1)).CalcAngle(new VectorLine(x, new Point3D(2, 2, 2))));
 			line.RotateLine(0, 0, 90);
 			Near(new Point3D(0, 2, 0), line.DirectionVector);
 			Near(new Point3D(1, 1, 1), line.SupportVector);

@@ -38,14 +38,16 @@ namespace LORREVEX.RoboticTransformations
             Point3D v = VectorOperations.Normalize(lineToRotateInto.DirectionVector);
             Point3D w = VectorOperations.CalculateCrossProduct(u, v);
             // For parallel or opposite directions the cross product is zero and Normalize returns
-            // (0,0,0), so the quaternion carries no axis.
+            // (0,0,0). Opposite directions then turn by 180 degrees about an axis normal to u.
             w = VectorOperations.Normalize(w);
+            if (w.X == 0 && w.Y == 0 && w.Z == 0)
+                w = VectorOperations.Normalize(VectorOperations.CalculateCrossProduct(u, Math.Abs(u.X) < 0.9 ? new Point3D(1, 0, 0) : new Point3D(0, 1, 0)));
 
             double scalarProduct = VectorOperations.CalculateScalarProduct(u, v);
 
-            // Acos is NaN once rounding pushes the product of two unit vectors slightly past 1 or
-            // -1.
-            double angle = Math.Acos(scalarProduct);
+            // Rounding can push the product of two unit vectors slightly past 1 or -1, where Acos
+            // is NaN, so it is clamped.
+            double angle = Math.Acos(Math.Max(-1, Math.Min(1, scalarProduct)));
             // Half the angle goes into the quaternion; e.g. a 90 degree turn about z gives w0 = wz
             // = 0.7071.
             double w0 = Math.Cos(angle / 2);

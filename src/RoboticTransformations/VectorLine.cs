@@ -26,7 +26,8 @@ namespace LORREVEX.RoboticTransformations
             double magThis = VectorOperations.CalculateVectorMagnitude(DirectionVector);
             double magOther = VectorOperations.CalculateVectorMagnitude(vectorLine.DirectionVector);
 
-            double result = Math.Acos(scalar / (magThis*magOther));
+            // Clamped, as rounding can push the ratio of parallel directions slightly past 1 or -1.
+            double result = Math.Acos(Math.Max(-1, Math.Min(1, scalar / (magThis*magOther))));
             result = result * 180 / Math.PI;
 
             return result;
