@@ -412,8 +412,10 @@ namespace LORREVEX.Forms
                     this.historyText.Append(c);
                 }
 			}
-			this.historyText.Replace("\n\r", Environment.NewLine);
-            this.historyText.Replace("\r\n", Environment.NewLine);
+			// CR LF pairs go first, so the LF CR rule can't match across two of them (a blank line).
+			this.historyText.Replace("\r\n", "\n");
+			this.historyText.Replace("\n\r", "\n");
+			this.historyText.Replace("\n", Environment.NewLine);
             // Must run before the lone "\0" rule; otherwise "\r\0" would become a bare CR followed
             // by a newline.
             this.historyText.Replace("\r\0", Environment.NewLine);
