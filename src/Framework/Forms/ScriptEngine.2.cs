@@ -558,7 +558,8 @@ namespace LORREVEX.Framework.Forms
         if (openFileWindow == IntPtr.Zero) throw new Exception("Can't attach to the CLR-Debugger open file window");
         ActivateWindow(openFileWindow, 1000, 3, "open file");
 
-        SendKeys.SendWait(file);
+        // SendKeys reads + ^ % ~ ( ) { } [ ] as commands, so each is sent in braces.
+        SendKeys.SendWait(System.Text.RegularExpressions.Regex.Replace(file, @"[+^%~(){}[\]]", "{$0}"));
         SendKeys.SendWait("{Enter}");
       }
 
