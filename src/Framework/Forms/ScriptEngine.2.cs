@@ -376,6 +376,7 @@ namespace LORREVEX.Framework.Forms
           var lexStyle = globalSettings.LexStyles.FindLexStyle("Declaration");
           declarationForeColor = lexStyle != null ? lexStyle.ForeColor : Color.Teal;
         }
+        dlg.Dispose();
       }
       catch (Exception ex)
       {
