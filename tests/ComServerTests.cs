@@ -16,11 +16,12 @@ namespace LORREVEX.Tests {
 		[DllImport("libcomruntime.so")]
 		static extern int CoGetClassObject(ref Guid clsid, CLSCTX context, IntPtr serverInfo, ref Guid iid, out IntPtr classObject);
 
+		static Guid classId = typeof(TelnetComServerInterface).GUID, factoryId = typeof(IClassFactory).GUID;
+
 		static Thread StartServer(out IClassFactory factory) {
 			var thread = new Thread(() => Telnet.Main(new[] { "-Embedding" }));
 			thread.IsBackground = true;
 			thread.Start();
-			Guid classId = typeof(TelnetComServerInterface).GUID, factoryId = typeof(IClassFactory).GUID;
 			IntPtr pointer = IntPtr.Zero;
 			Wait.Until(() => CoGetClassObject(ref classId, CLSCTX.LOCAL_SERVER, IntPtr.Zero, ref factoryId, out pointer) == 0, "the class factory");
 			factory = (IClassFactory)Marshal.GetObjectForIUnknown(pointer);
@@ -67,7 +68,6 @@ namespace LORREVEX.Tests {
 				Assert.Same(telnet, com.TelnetInterface);
 				Assert.Equal("t11", telnet.MainForm.Program.Instance);
 				// A second client gets the same class factory, so it drives the same program.
-				Guid classId = typeof(TelnetComServerInterface).GUID, factoryId = typeof(IClassFactory).GUID;
 				Assert.Equal(0, CoGetClassObject(ref classId, CLSCTX.LOCAL_SERVER, IntPtr.Zero, ref factoryId, out pointer));
 
 				telnet.SetHostName(server.HostName);
