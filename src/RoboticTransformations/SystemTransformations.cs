@@ -22,9 +22,9 @@ namespace LORREVEX.RoboticTransformations
             double smallestDistance;
             // Returns the searcher's A, B and C angles in that order; a repeated call with the
             // same positions and tool reuses the cached result.
-            double[] bc = rotationSearch.GetAngles(vehiclePosition, imagePosition, currentTool, out smallestDistance); //x is always 0, because of mounting camera
+            double[] angles = rotationSearch.GetAngles(vehiclePosition, imagePosition, currentTool, out smallestDistance); //x is always 0, because of mounting camera
             System.Diagnostics.Debug.WriteLine(smallestDistance);
-            return new Point3D(bc[0], bc[1], bc[2]);
+            return new Point3D(angles[0], angles[1], angles[2]);
         }
 
         /// <summary>
@@ -74,9 +74,7 @@ namespace LORREVEX.RoboticTransformations
             Point3D eyeBoxMiddlePosition = eyeboxData.GetVehicleXYZPosition();
             Point2D pictureBoxMitte = EyeboxToPictureBox(eyeBoxMiddlePosition, eyeboxData, swapLeftRight);
 
-            double temp = (pictureBoxPosition.X - pictureBoxMitte.X);
-            
-            Point2D result = new Point2D(temp, -1 * (pictureBoxPosition.Y - pictureBoxMitte.Y));
+            Point2D result = new Point2D(pictureBoxPosition.X - pictureBoxMitte.X, -1 * (pictureBoxPosition.Y - pictureBoxMitte.Y));
 
             // Mirrors about the vertical line through the middle with the reflection helper, then
             // flips x back, reversing what RelativeToPictureBox does.
@@ -157,8 +155,7 @@ namespace LORREVEX.RoboticTransformations
                 + eyeBoxMiddlePosition.Y - eyeboxY + pictureBoxWidth/2d;
 
             // Vehicle Z grows upward while picture y grows downward, so Z is subtracted.
-            double temp = eyeboxData.GetHeight()/2 + eyeBoxMiddlePosition.Z - eyeboxZ + pictureBoxHeight/2d - eyeboxData.Lower;
-            double y = temp;
+            double y = eyeboxData.GetHeight()/2 + eyeBoxMiddlePosition.Z - eyeboxZ + pictureBoxHeight/2d - eyeboxData.Lower;
 
             Point2D result = new Point2D(x, y);
 
@@ -398,8 +395,8 @@ namespace LORREVEX.RoboticTransformations
             double[,] mRotY = MatrixOperations.GetRotationMatrixY(beta);
             double[,] mRotZ = MatrixOperations.GetRotationMatrixZ(gamma);
 
-            double[,] temp = MatrixOperations.Multiply(mRotX, mRotY);
-            double[,] m = MatrixOperations.Multiply(temp, mRotZ);
+            double[,] mRotXY = MatrixOperations.Multiply(mRotX, mRotY);
+            double[,] m = MatrixOperations.Multiply(mRotXY, mRotZ);
 
             m = MatrixOperations.GetInverseThreeByThreeMatrix(m);
             // Column vector 3x1 so the 3x3 matrix can multiply it.
@@ -428,10 +425,10 @@ namespace LORREVEX.RoboticTransformations
             double[,] mRotY = MatrixOperations.GetRotationMatrixY(beta);
             double[,] mRotZ = MatrixOperations.GetRotationMatrixZ(gamma);
 
-            double[,] temp = MatrixOperations.Multiply(mRotX, mRotY);
+            double[,] mRotXY = MatrixOperations.Multiply(mRotX, mRotY);
             // Composed as Rx*Ry*Rz, so z is applied to the point first; changing the order changes
             // every transform that uses this.
-            double[,] m = MatrixOperations.Multiply(temp, mRotZ);
+            double[,] m = MatrixOperations.Multiply(mRotXY, mRotZ);
 
             double[,] vector = new double[3, 1] { { point.X }, { point.Y }, { point.Z } };          //Vektor needs to be created to rotate it in three dimensions
             double[,] vR = MatrixOperations.Multiply(m, vector);                             //Form final rotationMatrix and apply it

@@ -17,9 +17,7 @@ namespace LORREVEX.RoboticTransformations
         /// <returns>the length of a vector</returns>
         public static double CalculateVectorMagnitude(Point3D vector)
         {
-            double temp = Math.Pow(vector.X, 2) + Math.Pow(vector.Y, 2) + Math.Pow(vector.Z, 2);
-
-            return Math.Sqrt(temp);
+            return Math.Sqrt(Math.Pow(vector.X, 2) + Math.Pow(vector.Y, 2) + Math.Pow(vector.Z, 2));
         }
 
         public static double CalculateScalarProduct(Point3D v1, Point3D v2)
@@ -51,11 +49,11 @@ namespace LORREVEX.RoboticTransformations
         /// <returns>a normalized vector</returns>
         public static Point3D Normalize(Point3D vector)
         {
-            double temp = CalculateVectorMagnitude(vector);
+            double magnitude = CalculateVectorMagnitude(vector);
 
             // A near-zero vector comes back as (0,0,0), not as NaN, so callers get a zero
             // direction silently.
-            if(Math.Abs(temp) < 0.00000000001)
+            if(Math.Abs(magnitude) < 0.00000000001)
             {
                  return new Point3D(0, 0, 0);
             }
@@ -63,9 +61,9 @@ namespace LORREVEX.RoboticTransformations
 
 
 
-            double x = vector.X / temp * 1;
-            double y = vector.Y / temp * 1;
-            double z = vector.Z / temp * 1;
+            double x = vector.X / magnitude;
+            double y = vector.Y / magnitude;
+            double z = vector.Z / magnitude;
 
             return new Point3D(x, y, z);
         }
@@ -174,12 +172,12 @@ namespace LORREVEX.RoboticTransformations
             }
 
             
-            Point3D temp1 = Point3D.PointMultiplication(new Point3D(s), u);
-            Point3D temp2 = Point3D.PointMultiplication(new Point3D(t), v);
+            Point3D shiftOnFirstLine = Point3D.PointMultiplication(new Point3D(s), u);
+            Point3D shiftOnSecondLine = Point3D.PointMultiplication(new Point3D(t), v);
 
-            Point3D temp3 = Point3D.PointSubstraction(temp1, temp2);
+            Point3D shiftDifference = Point3D.PointSubstraction(shiftOnFirstLine, shiftOnSecondLine);
            
-            Point3D distance = Point3D.PointAddition(w, temp3);
+            Point3D distance = Point3D.PointAddition(w, shiftDifference);
 
 
             double magnitude = CalculateVectorMagnitude(distance);
@@ -258,14 +256,14 @@ namespace LORREVEX.RoboticTransformations
         /// <returns>the reflected Point3</returns>
         public static Point3D ReflectPointOnZAxis(Point3D p, Point3D middle)
         {
-            Point3D smupP = middle.ClonePoint3D();
+            Point3D middleInPlane = middle.ClonePoint3D();
             // X is forced to 1 on both copies so the distance measures only the offset in the YZ
             // plane.
-            smupP.X = 1;
-            VectorLine z = new VectorLine(smupP, new Point3D(0, 0, 1));
-            Point3D ymmP = p.ClonePoint3D();
-            ymmP.X = 1;
-            double distance = CalculateSmallestDistance(ymmP, z);
+            middleInPlane.X = 1;
+            VectorLine z = new VectorLine(middleInPlane, new Point3D(0, 0, 1));
+            Point3D pointInPlane = p.ClonePoint3D();
+            pointInPlane.X = 1;
+            double distance = CalculateSmallestDistance(pointInPlane, z);
 
             Point3D yAxis = new Point3D(0, 1, 0);
 

@@ -86,10 +86,10 @@ namespace LORREVEX.RoboticTransformations.DataTypes
         {
             // Writes into the shared values array, so every holder of VehiclePosition sees the
             // change.
-            double[] tmpValues = VehiclePosition.Values;
-            tmpValues[3] = rotation.X;
-            tmpValues[4] = rotation.Y;
-            tmpValues[5] = rotation.Z;
+            double[] values = VehiclePosition.Values;
+            values[3] = rotation.X;
+            values[4] = rotation.Y;
+            values[5] = rotation.Z;
         }
 
         public void ResetImagePosition()
@@ -104,10 +104,10 @@ namespace LORREVEX.RoboticTransformations.DataTypes
 
         public void SetVehicleXYZPosition(Point3D position)
         {
-            double[] tmpValues = VehiclePosition.Values;
-            tmpValues[0] = position.X;
-            tmpValues[1] = position.Y;
-            tmpValues[2] = position.Z;
+            double[] values = VehiclePosition.Values;
+            values[0] = position.X;
+            values[1] = position.Y;
+            values[2] = position.Z;
         }
 
         public MeasuringPoint GetMeasuringPoint(string name)

@@ -38,11 +38,11 @@ namespace LORREVEX.RoboticTransformations.RotationSearch
         /// </summary>
         public bool IsEqual(SearchResult searchResult, double epsilon = 0.0001)
         {
-            double[] array1 = ToArray();
-            double[] array2 = searchResult.ToArray();
+            double[] angles = ToArray();
+            double[] otherAngles = searchResult.ToArray();
             for (int i = 0; i < 3; i++)
             {
-                if(Math.Abs(array1[i] - array2[i]) > epsilon)
+                if(Math.Abs(angles[i] - otherAngles[i]) > epsilon)
                 {
                     return false;
                 }
