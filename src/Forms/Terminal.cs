@@ -290,8 +290,8 @@ namespace LORREVEX.Forms
 		private void InputTextBoxKeyPress (object sender, KeyPressEventArgs e)
 		{
 			char c = e.KeyChar;
-			// 13 is the Enter key; other keys only edit the input.
-			if (c != 13) return;
+			// Other keys only edit the input.
+			if (c != (char)Keys.Enter) return;
 			this.TrySend ();
 			this.inputLorrevexRememberingComboBox.Text = string.Empty;
 		}

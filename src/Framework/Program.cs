@@ -143,7 +143,7 @@ namespace LORREVEX.Framework
 			LabViewSupport = true;
 			HostSystem = "host system";
 			HardwareActive = true;
-			DataPath = Path.GetDirectoryName(String.Concat(Assembly.GetExecutingAssembly().Location));
+			DataPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 			AboutLogo = FrameworkRessources.LORREVEXCompanyLogo;
 			ProductLogo = FrameworkRessources.Hintergrund;

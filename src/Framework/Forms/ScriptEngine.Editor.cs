@@ -201,16 +201,16 @@ namespace LORREVEX.Framework.Forms
     /// </summary>
     private static int[] GetOutlines(SyntaxEdit syntaxEdit)
     {
-      var l = new List<int>();
+      var outlines = new List<int>();
       var lineCount = syntaxEdit.Lines.Count;
       for (var i = 0; i < lineCount; i++)
       {
         if (syntaxEdit.Outlining.IsCollapsed(i))
         {
-          l.Add(i);
+          outlines.Add(i);
         }
       }
-      return l.ToArray();
+      return outlines.ToArray();
     }
 
     void SaveTimerTick(object sender, EventArgs e)
@@ -627,8 +627,8 @@ namespace LORREVEX.Framework.Forms
 
       // The code waits up to 5 s for the attach to take effect. Subtracting TickCount values still
       // gives the elapsed time when the counter wraps.
-      var timeout = Environment.TickCount;
-      while (!Debugger.IsAttached && Environment.TickCount - timeout < 5000)
+      var start = Environment.TickCount;
+      while (!Debugger.IsAttached && Environment.TickCount - start < 5000)
         System.Threading.Thread.Sleep(10);
       if (!Debugger.IsAttached) throw new Exception("Can't attach to CLR-Debugger");
 
@@ -650,8 +650,8 @@ namespace LORREVEX.Framework.Forms
       {
         SetForegroundWindow(debuggerWindow);
         SetActiveWindow(debuggerWindow);
-        var to = Environment.TickCount;
-        while (debuggerWindow != GetForegroundWindow() && Environment.TickCount - to < timeout)
+        var start = Environment.TickCount;
+        while (debuggerWindow != GetForegroundWindow() && Environment.TickCount - start < timeout)
           System.Threading.Thread.Sleep(10);
         if (debuggerWindow == GetForegroundWindow()) return;
       }
@@ -665,8 +665,8 @@ namespace LORREVEX.Framework.Forms
     private static IntPtr WaitForWindow(string className, string pattern, int timeout)
     {
       IntPtr window = IntPtr.Zero;
-      var to = Environment.TickCount;
-      while (window == IntPtr.Zero && Environment.TickCount - to < timeout)
+      var start = Environment.TickCount;
+      while (window == IntPtr.Zero && Environment.TickCount - start < timeout)
       {
         window = FindWindowByPattern(IntPtr.Zero, IntPtr.Zero, className, pattern);
         if (window == IntPtr.Zero) System.Threading.Thread.Sleep(10);
@@ -877,10 +877,10 @@ namespace LORREVEX.Framework.Forms
         destTextEditor.InsertBlock(Environment.NewLine);
         destTextEditor.InsertBlock(Environment.NewLine);
       }
-      // n is the line where the inserted block starts, so its region is collapsed after
+      // regionLine is the line where the inserted block starts, so its region is collapsed after
       // formatting.
       destTextEditor.Position = new Point(0, destTextEditor.Position.Y);
-      var n = destTextEditor.Position.Y;
+      var regionLine = destTextEditor.Position.Y;
 
       destTextEditor.InsertBlock(b.ToString());
       destTextEditor.Source.FormatText(true, true);
@@ -888,9 +888,9 @@ namespace LORREVEX.Framework.Forms
       {
         destTextEditor.InsertBlock(Environment.NewLine);
       }
-      if (destTextEditor.Outlining.CanCollapse(n))
+      if (destTextEditor.Outlining.CanCollapse(regionLine))
       {
-        destTextEditor.Outlining.Collapse(n);
+        destTextEditor.Outlining.Collapse(regionLine);
       }
       #endregion
     }

@@ -1097,7 +1097,7 @@ namespace LORREVEX.Framework.Forms
 
                // The name is taken from the first double-quoted part of codeText. For example
                // Set("X", 1) gives Set_X. Text without a quote throws IndexOutOfRangeException.
-               string methodN = "public void Set_" + codeText.Split('"')[1] + "()";
+               string setMethodName = "public void Set_" + codeText.Split('"')[1] + "()";
 
                #region Script already open?
 
@@ -1150,7 +1150,7 @@ namespace LORREVEX.Framework.Forms
                   #region Script does not exist
 
                   this.ConvertOldScript(projectTextEditor, false);
-                  this.AddCode(projectTextEditor, "      " + methodN + System.Environment.NewLine +
+                  this.AddCode(projectTextEditor, "      " + setMethodName + System.Environment.NewLine +
                                                           "      {" + System.Environment.NewLine +
                                                           "         " + codeText + ";" + System.Environment.NewLine +
                                                           "      }", rootFormTitle);
@@ -1538,12 +1538,13 @@ namespace LORREVEX.Framework.Forms
          }
          else
          {
-            // usc holds the line of the UserScreenControls region, or -1 if it is absent. The line
-            // is recorded before text is inserted so it can be collapsed again afterwards.
-            int usc = -1;
+            // userScreenControlsLine holds the line of the UserScreenControls region, or -1 if it
+            // is absent. The line is recorded before text is inserted so it can be collapsed again
+            // afterwards.
+            int userScreenControlsLine = -1;
             if (projectTextEditor.Find("#region UserScreenControls", SearchOptions.EntireScope | SearchOptions.SearchHiddenText | SearchOptions.SilentSearch))
             {
-               usc = projectTextEditor.Position.Y;
+               userScreenControlsLine = projectTextEditor.Position.Y;
                // The caret moves past the UserScreenControls region, so the next search for the
                // class starts after it.
                projectTextEditor.Find("#endregion UserScreenControls", SearchOptions.EntireScope | SearchOptions.SearchHiddenText | SearchOptions.SilentSearch);
@@ -1573,13 +1574,13 @@ namespace LORREVEX.Framework.Forms
 
             ((ITextParsing)projectTextEditor.Source).FormatText(true, true);
 
-            // Inserting above the region would shift its line. usc is captured before, and
-            // insertion happens after the region, so the stored line still points at it.
-            if (usc >= 0)
+            // Inserting above the region would shift its line. userScreenControlsLine is captured
+            // before, and insertion happens after the region, so the stored line still points at it.
+            if (userScreenControlsLine >= 0)
             {
-               if (projectTextEditor.Outlining.CanCollapse(usc))
+               if (projectTextEditor.Outlining.CanCollapse(userScreenControlsLine))
                {
-                  projectTextEditor.Outlining.Collapse(usc);
+                  projectTextEditor.Outlining.Collapse(userScreenControlsLine);
                }
             }
          }

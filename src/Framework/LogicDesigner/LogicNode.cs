@@ -456,11 +456,11 @@ namespace LORREVEX.Framework.LogicDesigner
             }
         }
 
-        private Color ConnectorStatusToColor(Connector outputConnector)
+        private Color ConnectorStatusToColor(Connector connector)
         {
             // In internal mode the colours follow InternalStatus. Any status other than Low or
             // High is light grey.
-            switch (showInternalStatus ? outputConnector.InternalStatus : outputConnector.Status)
+            switch (showInternalStatus ? connector.InternalStatus : connector.Status)
             {
                 case ConnectorStatus.Low:
                     return Color.Blue;

@@ -405,11 +405,11 @@ namespace LORREVEX.Framework.LogicDesigner
             }
         }
 
-        private Color ConnectorStatusToColor(Connector outputConnector)
+        private Color ConnectorStatusToColor(Connector connector)
         {
             // In internal mode the colours follow InternalStatus instead of Status. Any value
             // other than Low or High paints light grey.
-            switch (showInternalStatus ? outputConnector.InternalStatus : outputConnector.Status)
+            switch (showInternalStatus ? connector.InternalStatus : connector.Status)
             {
                 case ConnectorStatus.Low:
                     return Color.Blue;
