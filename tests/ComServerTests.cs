@@ -44,7 +44,7 @@ namespace LORREVEX.Tests {
 		/// then one that serves a program until Close.
 		/// </summary>
 		[Fact]
-		public void T11_EmbeddingServesOneProgramUntilCloseOrTheLastRelease() {
+		public void EmbeddingServesOneProgramUntilCloseOrTheLastRelease() {
 			IClassFactory factory;
 			Thread thread = StartServer(out factory);
 			Guid other = Guid.NewGuid();
@@ -83,7 +83,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T12_RegisterAndUnregisterTheComClasses() {
+		public void RegisterAndUnregisterTheComClasses() {
 			string classKey = @"CLSID\{" + typeof(TelnetComServerInterface).GUID + "}";
 			Telnet.Main(new[] { "-r" });
 			using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(classKey)) {

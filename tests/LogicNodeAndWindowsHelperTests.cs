@@ -42,7 +42,7 @@ namespace LORREVEX.Tests {
 		static void SameColour(Color expected, Color actual) => Assert.Equal(expected.ToArgb(), actual.ToArgb());
 
 		[Fact]
-		public void F1_TaskBarFlashingIsDisabledInTheCurrentUsersRegistry() {
+		public void TaskBarFlashingIsDisabledInTheCurrentUsersRegistry() {
 			const string keyName = @"Control Panel\Desktop";
 			Registry.CurrentUser.DeleteSubKeyTree(keyName, false);
 			Assert.False(WindowsHelper.TryDisableTaskBarFlashingIfNeeded());
@@ -61,7 +61,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void F2_NodesCycleKeepTheirConfigPaintAndSendQueuedWrites() {
+		public void NodesCycleKeepTheirConfigPaintAndSendQueuedWrites() {
 			using (var p = new RunningProgram("f2")) {
 				var low = new LowNode(p.MainForm) { Index = 0, ShowStatus = true };
 				low.OutputConnector.Status = ConnectorStatus.Undefined;
@@ -114,7 +114,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void F2_NodeRules() {
+		public void NodeRules() {
 			var node = new TwoInputNode(null);
 			Assert.Equal("TwoInput", node.TypeNameShort);
 			node.Comment = "note";
@@ -146,7 +146,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void F2_DesignerConfigWithNodesIsSerialized() {
+		public void DesignerConfigWithNodesIsSerialized() {
 			var designer = new LogicDesignerConfig();
 			designer.LogicNodeConfigs.Add(new LowNode(null).ToConfig());
 			var serializer = new DataContractSerializer(typeof(LogicDesignerConfig));

@@ -26,7 +26,7 @@ namespace LORREVEX.Tests {
 		static Control Find(Control parent, string name) => parent.Controls.Find(name, true).Single();
 
 		[Fact]
-		public void T7_OptionsDialogShowsTheOptionsAndOkAppliesThem() {
+		public void OptionsDialogShowsTheOptionsAndOkAppliesThem() {
 			using (var server = new TestTelnetServer("login: "))
 			using (var p = new RunningProgram("t7", "<HostName>nowhere</HostName>")) {
 				WithOptionsDialog(p, dialog => {
@@ -50,7 +50,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T7_CancelLeavesTheOptionsAsTheyWere() {
+		public void CancelLeavesTheOptionsAsTheyWere() {
 			using (var p = new RunningProgram("t7")) {
 				WithOptionsDialog(p, dialog => {
 					Find(dialog, "remoteHostTextBox").Text = "elsewhere";
@@ -61,7 +61,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T8_PresetsLoadAndASavedSetupComesBack() {
+		public void PresetsLoadAndASavedSetupComesBack() {
 			string saved = Path.GetTempFileName();
 			using (var p = new RunningProgram("t8", "<HostName>saved:2323</HostName><SendTermination>CR</SendTermination>")) {
 				ToolStripItem[] items = SetupMenu(p).DropDownItems.Cast<ToolStripItem>().ToArray();

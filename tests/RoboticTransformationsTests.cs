@@ -22,16 +22,16 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R1_CameraRotationAimsAtTheImageAndIsShiftedTowardItsSide() {
-			Point3D rotation = SystemTransformations.CalculateCameraRotation(new Point3D(0, 0, 0), new Point3D(100, 100, 0), "R1");
+		public void CameraRotationAimsAtTheImageAndIsShiftedTowardItsSide() {
+			Point3D rotation = SystemTransformations.CalculateCameraRotation(new Point3D(0, 0, 0), new Point3D(100, 100, 0), "camera");
 			Near(new Point3D(0, 90, 45), rotation, 0.01);
 			// An image behind the vehicle shifts B the other way.
-			rotation = SystemTransformations.CalculateCameraRotation(new Point3D(0, 0, 0), new Point3D(-100, -100, 0), "R1");
+			rotation = SystemTransformations.CalculateCameraRotation(new Point3D(0, 0, 0), new Point3D(-100, -100, 0), "camera");
 			Near(new Point3D(0, -90, 45), rotation, 0.01);
 		}
 
 		[Fact]
-		public void R1_SearchCacheComparesValuesNotTheCallersPoints() {
+		public void SearchCacheComparesValuesNotTheCallersPoints() {
 			var search = new RotationSearch();
 			var vehicle = new Point3D(0, 0, 0);
 			double distance;
@@ -47,7 +47,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R2_RotationsTurnBackAndMatricesMatchTheirAngles() {
+		public void RotationsTurnBackAndMatricesMatchTheirAngles() {
 			Near(new Point3D(0, 1, 0), SystemTransformations.RotatePoint(new Point3D(1, 0, 0), 0, 0, 90));
 			var p = new Point3D(3, -4, 5);
 			Near(p, SystemTransformations.RotateBack(SystemTransformations.RotatePoint(p, 10, 20, 30), 10, 20, 30));
@@ -69,7 +69,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R3_PictureBoxPositionsAndTheWayBack() {
+		public void PictureBoxPositionsAndTheWayBack() {
 			EyeboxData eyebox = Eyebox();
 			Point2D middle = SystemTransformations.EyeboxToPictureBox(new Point3D(0, 0, 0), eyebox, false);
 			Near(16, middle.X);
@@ -87,7 +87,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R3_SwapLeftRightMirrorsAndRoundTrips() {
+		public void SwapLeftRightMirrorsAndRoundTrips() {
 			// Left 10, right 6 in a picture box 26 wide: the middle stays at 11 either way, a point
 			// beside it moves to the other side when swapped.
 			EyeboxData eyebox = Eyebox(6, 30);
@@ -107,7 +107,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R3_OutsideThePictureBoxFromItsEdges() {
+		public void OutsideThePictureBoxFromItsEdges() {
 			EyeboxData eyebox = Eyebox();
 			Assert.False(SystemTransformations.IsEyeboxPositionOutsidePictureBox(new Point3D(0, -15.9, 0), eyebox, false));
 			Assert.True(SystemTransformations.IsEyeboxPositionOutsidePictureBox(new Point3D(0, -16, 0), eyebox, false));
@@ -116,7 +116,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R4_RobotAndVehiclePositions() {
+		public void RobotAndVehiclePositions() {
 			var offsets = new OffsetData(new Point3D(1, 2, 3), new NamedOffset(new double[] { 0.5, 0.5, 0.5, 1, 2, 3 }));
 			double[] robot = { 10, 20, 30, 40, 50, 60 };
 			NamedPosition vehicle = SystemTransformations.RobotToVehicle(robot, offsets);
@@ -128,17 +128,17 @@ namespace LORREVEX.Tests {
 			EyeboxData eyebox = Eyebox();
 			Near(new Point3D(10.5, 21.5, 32.5), SystemTransformations.VehicleToEyebox(vehicle, eyebox));
 			eyebox.FixedRotation = new Point3D(1, 2, 3);
-			NamedPosition fixedPosition = SystemTransformations.EyeboxToVehicle(new Point3D(0, 1, 2), eyebox, "R4");
+			NamedPosition fixedPosition = SystemTransformations.EyeboxToVehicle(new Point3D(0, 1, 2), eyebox, "camera");
 			Assert.Equal("Vehicle", fixedPosition.Name);
 			Assert.Equal(new double[] { 0, 1, 2, 1, 2, 3 }, fixedPosition.Values);
 			Assert.Equal(new double[] { 0, 0, 0, 0, 0, 0 }, eyebox.VehiclePosition.Values);
 			eyebox.ResetRotationInEyebox();
-			NamedPosition searched = SystemTransformations.EyeboxToVehicle(new Point3D(0, 0, 0), eyebox, "R4");
+			NamedPosition searched = SystemTransformations.EyeboxToVehicle(new Point3D(0, 0, 0), eyebox, "camera");
 			Near(new Point3D(0, 90, 0), new Point3D(searched.Values[3], searched.Values[4], searched.Values[5]), 0.01);
 		}
 
 		[Fact]
-		public void R4_RobotOutsideByDistanceOrByPicture() {
+		public void RobotOutsideByDistanceOrByPicture() {
 			var offsets = new OffsetData(new Point3D(0, 0, 0), new NamedOffset(new double[6]));
 			EyeboxData eyebox = Eyebox();
 			Assert.False(SystemTransformations.IsRobotOutSidePictureBox(new double[] { 4, 5, 0, 0, 0, 0 }, offsets, eyebox, 5, false));
@@ -147,7 +147,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R5_VectorOperationsAndLines() {
+		public void VectorOperationsAndLines() {
 			var x = new Point3D(1, 0, 0);
 			var y = new Point3D(0, 1, 0);
 			Near(5, VectorOperations.CalculateVectorMagnitude(new Point3D(3, 4, 0)));
@@ -175,14 +175,14 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void R5_ZeroVectorNormalizesToZeroAndHasNoAngle() {
+		public void ZeroVectorNormalizesToZeroAndHasNoAngle() {
 			Near(new Point3D(0, 0, 0), VectorOperations.Normalize(new Point3D(0, 0, 0)));
 			var zero = new VectorLine(new Point3D(0, 0, 0), new Point3D(0, 0, 0));
 			Assert.True(double.IsNaN(zero.CalcAngle(new VectorLine(new Point3D(0, 0, 0), new Point3D(1, 0, 0)))));
 		}
 
 		[Fact]
-		public void R6_EyeboxDataAndAllowedArea() {
+		public void EyeboxDataAndAllowedArea() {
 			var area = new AllowedArea(0, 10, 0, 10, 0, 10, -5, 5, -5, 5, -5, 5);
 			Assert.True(area.IsRobotPositionInRange(new double[] { 0, 10, 5, -5, 5, 0, 99 }));
 			Assert.False(area.IsRobotPositionInRange(new double[] { 0, 10, 5, -5, 5, 6 }));

@@ -57,7 +57,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void S4_TracedCallsAndNodesBecomeScriptCode() {
+		public void TracedCallsAndNodesBecomeScriptCode() {
 			using (var server = new TestTelnetServer("$ "))
 			using (var p = new RunningProgram("s4", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
@@ -99,7 +99,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void S4_StreamCallsLeaveNoTraceThatBreaksTheScript() {
+		public void StreamCallsLeaveNoTraceThatBreaksTheScript() {
 			using (var p = new RunningProgram("s4streams")) {
 				p.MainForm.SafeVoidInvoke(() => {
 					Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
@@ -116,7 +116,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void S5_UserScreenControlsRegionCompilesAndHandsTheControls() {
+		public void UserScreenControlsRegionCompilesAndHandsTheControls() {
 			using (var p = new RunningProgram("s5")) {
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				p.MainForm.SafeVoidInvoke(() => {
@@ -134,7 +134,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void S6_EditorCommands() {
+		public void EditorCommands() {
 			using (var p = new RunningProgram("s6")) {
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				SyntaxEdit editor = Tab(p, "Script");

@@ -52,7 +52,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S1_ScriptCompilesAndErrorsAreShown() {
+		public void ScriptCompilesAndErrorsAreShown() {
 			using (var p = new RunningProgram("s1")) {
 				Compile(p, Script.Replace("Take(int i)", "Take(int i"));
 				Assert.Contains(Trace(p), line => line.Contains("Error"));
@@ -64,7 +64,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S2_ScriptMembersByNameThroughTheMainForm() {
+		public void ScriptMembersByNameThroughTheMainForm() {
 			using (var p = new RunningProgram("s2")) {
 				Compile(p, Script);
 				Assert.Equal(1.5, p.ReadDouble("Gain"));
@@ -97,7 +97,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S2_ScriptMemberRules() {
+		public void ScriptMemberRules() {
 			using (var p = new RunningProgram("s2rules")) {
 				Compile(p, Script);
 				// A method taking a string wins over those taking double or int.
@@ -121,7 +121,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S3_ScriptDrivesTheTerminal() {
+		public void ScriptDrivesTheTerminal() {
 			using (var server = new TestTelnetServer("$ "))
 			using (var p = new RunningProgram("s3", "<HostName>" + server.HostName + "</HostName>")) {
 				Compile(p, Script);
@@ -134,7 +134,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S3_ScriptReadsTheTerminalsNumbers() {
+		public void ScriptReadsTheTerminalsNumbers() {
 			using (var p = new RunningProgram("s3numbers")) {
 				Compile(p, Script.Replace("\"History\"", "\"KeywordTimeout\""));
 				p.Set("KeywordTimeout", "2500");
@@ -143,7 +143,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S7_ScriptsAreKeptInTheSetupAndTheBaseScriptFile() {
+		public void ScriptsAreKeptInTheSetupAndTheBaseScriptFile() {
 			string setup;
 			string tab = Script.Replace("Gain", "Gain2").Replace("Samples", "Samples2").Replace("Words", "Words2").Replace("Last", "Last2").Replace("Title", "Title2").Replace("void Take", "void Take2").Replace("Twice", "Twice2").Replace("Fail", "Fail2").Replace("Nap", "Nap2").Replace("Echo", "Echo2").Replace("Talk", "Talk2").Replace("Answer", "Answer2");
 			using (var p = new RunningProgram("s7", "") ) {
@@ -175,7 +175,7 @@ namespace LORREVEX
 		}
 
 		[Fact]
-		public void S8_LaunchDebuggerReportsTheMissingClrDebugger() {
+		public void LaunchDebuggerReportsTheMissingClrDebugger() {
 			using (var p = new RunningProgram("s8")) {
 				Compile(p, Script);
 				p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm.ScriptEngine, "&Launch debugger").PerformClick());

@@ -33,7 +33,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T1_StartsWithTheDefaultPresetInTheTerminalCard() {
+		public void StartsWithTheDefaultPresetInTheTerminalCard() {
 			using (var p = new RunningProgram("t1")) {
 				Assert.Equal(new Card[] { p.MainForm.Terminal, p.MainForm.ScriptEngine }, p.MainForm.Cards);
 				Assert.Equal("localhost", Options(p).TerminalOptions.HostName);
@@ -43,7 +43,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T1_SetupFileOnTheCommandLineIsLoaded() {
+		public void SetupFileOnTheCommandLineIsLoaded() {
 			using (var p = new RunningProgram("t1", "<HostName>example:2323</HostName><SendTermination>LF</SendTermination>")) {
 				Assert.Equal("example:2323", Options(p).TerminalOptions.HostName);
 				Assert.Equal("LF", p.Read("EndOfString"));
@@ -51,7 +51,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T1_BrokenSetupFallsBackLogsAndDisablesTheInterface() {
+		public void BrokenSetupFallsBackLogsAndDisablesTheInterface() {
 			using (var p = new RunningProgram("t1broken", "", broken: true)) {
 				Assert.Equal("localhost", Options(p).TerminalOptions.HostName);
 				string value;
@@ -62,7 +62,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T1_AMainFormThatCannotBeMadeEndsTheWaitForIt() {
+		public void AMainFormThatCannotBeMadeEndsTheWaitForIt() {
 			// Form has no constructor taking a Program, so MainLoop fails before there is a main form.
 			var program = new TelnetProgram { MainFormType = typeof(Form) };
 			var start = System.Threading.Tasks.Task.Run(() => program.ThreadedMainLoop());
@@ -73,7 +73,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T1_ProgramFlagsShapeTheMainWindow() {
+		public void ProgramFlagsShapeTheMainWindow() {
 			var program = new TelnetProgram { CanClose = false, HideOnStartup = true, TopMost = true, ToolWindow = true, ShowInTaskBar = false, ShowSplashScreen = false };
 			MainForm form = program.ThreadedMainLoop();
 			Assert.False(OnUiThread(form, () => form.Visible));
@@ -87,7 +87,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T2_AutoOpenConnectsAndAnswersTheNegotiation() {
+		public void AutoOpenConnectsAndAnswersTheNegotiation() {
 			using (var server = new TestTelnetServer("Welcome\r\n$ "))
 			using (var p = new RunningProgram("t2", "<HostName>" + server.HostName + "</HostName><AutoOpen>true</AutoOpen>")) {
 				p.WaitForHistory("Welcome" + Environment.NewLine + "$ ");
@@ -99,7 +99,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T2_UnreachableHostGivesConnectTimeout() {
+		public void UnreachableHostGivesConnectTimeout() {
 			using (var p = new RunningProgram("t2", "<HostName>127.0.0.1:" + UnusedPort() + "</HostName>")) {
 				p.MainForm.SafeVoidInvoke(((Button)Find(p.MainForm.Terminal, "openButton")).PerformClick);
 				Assert.Contains("Connect timeout...", p.Read("History"));
@@ -108,7 +108,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T3_LogsInWithUserAndPassword() {
+		public void LogsInWithUserAndPassword() {
 			using (var server = new TestTelnetServer("Debian\r\nlogin: "))
 			using (var p = new RunningProgram("t3", "<HostName>" + server.HostName + "</HostName><User>tester</User><Password>secret</Password>")) {
 				p.Raise("Open");
@@ -120,7 +120,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T4_SendsWithTheEndOfStringAndRemembersTheInput() {
+		public void SendsWithTheEndOfStringAndRemembersTheInput() {
 			using (var server = new TestTelnetServer("$ "))
 			using (var p = new RunningProgram("t4", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
@@ -148,7 +148,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T5_HistoryShowsTextWithoutBackspacesColoursAndOddLineEnds() {
+		public void HistoryShowsTextWithoutBackspacesColoursAndOddLineEnds() {
 			using (var server = new TestTelnetServer("abc\bd\r\n\x1B[01;34mblue\x1B[0m\n\rend\0"))
 			using (var p = new RunningProgram("t5", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
@@ -173,7 +173,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T6_ClearMovesTheHistoryToTheLoggingAndCloseEndsTheSession() {
+		public void ClearMovesTheHistoryToTheLoggingAndCloseEndsTheSession() {
 			using (var server = new TestTelnetServer("hello\r\n"))
 			using (var p = new RunningProgram("t6", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
@@ -190,7 +190,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T9_VirtualInterfaceByNameThroughTheMainForm() {
+		public void VirtualInterfaceByNameThroughTheMainForm() {
 			using (var server = new TestTelnetServer("$ ls\r\nfile\r\n$ "))
 			using (var p = new RunningProgram("t9", "<HostName>" + server.HostName + "</HostName>")) {
 				Assert.Equal(new[] { "Open", "Close", "Clear", "UpdateHistory", "ClearLogging", "Keyword", "KeywordTimeout", "EndOfString", "Write", "HostName", "HistoryBufferSize", "SaveLogging", "Read", "History", "ReadToKeyword", "HistoryEnd", "GetLogging", "CheckHistoryEnd", "DataAvailable", "BytesAvailable", "IsOpen" }, p.MainForm.Terminal.VirtualInterfaceNames);
@@ -231,7 +231,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T10_TelnetInterfaceDrivesTheTerminalFromAnotherThread() {
+		public void TelnetInterfaceDrivesTheTerminalFromAnotherThread() {
 			using (var server = new TestTelnetServer("$ "))
 			using (var p = new RunningProgram("t10")) {
 				var telnet = new TelnetInterface(p.MainForm);
@@ -254,7 +254,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T10_ParameterlessTelnetInterfaceStartsAProgramThatCannotBeClosed() {
+		public void ParameterlessTelnetInterfaceStartsAProgramThatCannotBeClosed() {
 			var telnet = new TelnetInterface();
 			MainForm form = telnet.MainForm;
 			Assert.IsType<TelnetMainForm>(form);
@@ -265,7 +265,7 @@ namespace LORREVEX.Tests {
 		}
 
 		[Fact]
-		public void T13_DllInterfaceRunsTheTelnetProgramInProcess() {
+		public void DllInterfaceRunsTheTelnetProgramInProcess() {
 			var dll = new DllInterface();
 			Assert.IsType<TelnetMainForm>(dll.MainForm);
 			Assert.IsType<TelnetProgram>(dll.MainForm.Program);
