@@ -413,12 +413,12 @@ namespace LORREVEX.Framework.Forms
         var pos = syntaxEdit.Position;
         var lines = syntaxEdit.Lines;
         var line = lines[pos.Y];
-        int f, t;
-        // GetWord returns inclusive bounds, hence the length t - f + 1. The declaration lookup
+        int wordStart, wordEnd;
+        // GetWord returns inclusive bounds, hence the length wordEnd - wordStart + 1. The declaration lookup
         // gets X + 1, so it receives the position one character to the right of the caret.
-        if (syntaxEdit.Lines.GetWord(pos.Y, pos.X, out f, out t))
+        if (syntaxEdit.Lines.GetWord(pos.Y, pos.X, out wordStart, out wordEnd))
         {
-          var word = line.Substring(f, t - f + 1);
+          var word = line.Substring(wordStart, wordEnd - wordStart + 1);
           var node = parser.GetNodeAt(pos);
           if (node != null)
           {
