@@ -62,11 +62,11 @@ namespace LORREVEX.Tests {
 				var com = (ITelnetComServerInterface)Marshal.GetObjectForIUnknown(pointer);
 				Assert.Null(com.Interface);
 
-				com.Init(true, false, true, false, true, false, string.Empty, "t11");
+				com.Init(true, false, true, false, true, false, string.Empty, "comserver");
 				var telnet = (TelnetInterface)com.Interface;
 				com.InitEx(true, false, true, false, true, false, string.Empty, "other", false, false, false, false, "host", string.Empty, string.Empty);
 				Assert.Same(telnet, com.TelnetInterface);
-				Assert.Equal("t11", telnet.MainForm.Program.Instance);
+				Assert.Equal("comserver", telnet.MainForm.Program.Instance);
 				// A second client gets the same class factory, so it drives the same program.
 				Assert.Equal(0, CoGetClassObject(ref classId, CLSCTX.LOCAL_SERVER, IntPtr.Zero, ref factoryId, out pointer));
 

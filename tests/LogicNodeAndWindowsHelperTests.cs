@@ -62,7 +62,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void NodesCycleKeepTheirConfigPaintAndSendQueuedWrites() {
-			using (var p = new RunningProgram("f2")) {
+			using (var p = new RunningProgram("nodes")) {
 				var low = new LowNode(p.MainForm) { Index = 0, ShowStatus = true };
 				low.OutputConnector.Status = ConnectorStatus.Undefined;
 				SameColour(Color.LightGray, Paint(low).GetPixel(44, 50));

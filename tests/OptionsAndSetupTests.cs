@@ -28,7 +28,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void OptionsDialogShowsTheOptionsAndOkAppliesThem() {
 			using (var server = new TestTelnetServer("login: "))
-			using (var p = new RunningProgram("t7", "<HostName>nowhere</HostName>")) {
+			using (var p = new RunningProgram("options", "<HostName>nowhere</HostName>")) {
 				WithOptionsDialog(p, dialog => {
 					Assert.Equal("Communication", dialog.Controls.Find("TerminalOptionsControl", true).Single().Parent.Text);
 					Assert.Equal("nowhere", Find(dialog, "remoteHostTextBox").Text);
@@ -51,7 +51,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void CancelLeavesTheOptionsAsTheyWere() {
-			using (var p = new RunningProgram("t7")) {
+			using (var p = new RunningProgram("options")) {
 				WithOptionsDialog(p, dialog => {
 					Find(dialog, "remoteHostTextBox").Text = "elsewhere";
 					((Button)Find(dialog, "cancelButton")).PerformClick();
@@ -63,7 +63,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void PresetsLoadAndASavedSetupComesBack() {
 			string saved = Path.GetTempFileName();
-			using (var p = new RunningProgram("t8", "<HostName>saved:2323</HostName><SendTermination>CR</SendTermination>")) {
+			using (var p = new RunningProgram("setups", "<HostName>saved:2323</HostName><SendTermination>CR</SendTermination>")) {
 				ToolStripItem[] items = SetupMenu(p).DropDownItems.Cast<ToolStripItem>().ToArray();
 				Assert.Equal(new[] { "Default", "", "Empty", "", "&Options..." }, items.Select(i => i.Text));
 				Assert.IsType<ToolStripSeparator>(items[1]);
@@ -78,7 +78,7 @@ namespace LORREVEX.Tests {
 				Assert.Equal("localhost", ((TelnetOptionsData)p.MainForm.Options).TerminalOptions.HostName);
 				Assert.Equal(new Card[] { p.MainForm.Terminal, p.MainForm.ScriptEngine }, p.MainForm.Cards);
 			}
-			var program = new TelnetProgram(new[] { "t8", saved, "-NOCONFIRM" });
+			var program = new TelnetProgram(new[] { "setups", saved, "-NOCONFIRM" });
 			var form = (LORREVEX.Forms.TelnetMainForm)program.ThreadedMainLoop();
 			var options = (TelnetOptionsData)form.Options;
 			Assert.Equal("saved:2323", options.TerminalOptions.HostName);

@@ -59,7 +59,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void TracedCallsAndNodesBecomeScriptCode() {
 			using (var server = new TestTelnetServer("$ "))
-			using (var p = new RunningProgram("s4", "<HostName>" + server.HostName + "</HostName>")) {
+			using (var p = new RunningProgram("tracedcalls", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
 				p.Set("Write", "ls \"-a\"");
 				p.Read("History");
@@ -100,7 +100,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void StreamCallsLeaveNoTraceThatBreaksTheScript() {
-			using (var p = new RunningProgram("s4streams")) {
+			using (var p = new RunningProgram("streamcalls")) {
 				p.MainForm.SafeVoidInvoke(() => {
 					Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
 					Tab(p, "Script").Text = "namespace LORREVEX { public partial class UserScript : LORREVEX.TELNET.TelnetScript { public double[] Levels = { 1 }; } }";
@@ -117,7 +117,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void UserScreenControlsRegionCompilesAndHandsTheControls() {
-			using (var p = new RunningProgram("s5")) {
+			using (var p = new RunningProgram("userscreen")) {
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				p.MainForm.SafeVoidInvoke(() => {
 					Ui.MenuItem(p.MainForm, "&Script engine").PerformClick();
@@ -135,7 +135,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void EditorCommands() {
-			using (var p = new RunningProgram("s6")) {
+			using (var p = new RunningProgram("editor")) {
 				ScriptEngine engine = p.MainForm.ScriptEngine;
 				SyntaxEdit editor = Tab(p, "Script");
 				p.MainForm.SafeVoidInvoke(() => {

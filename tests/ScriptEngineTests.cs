@@ -53,7 +53,7 @@ namespace LORREVEX
 
 		[Fact]
 		public void ScriptCompilesAndErrorsAreShown() {
-			using (var p = new RunningProgram("s1")) {
+			using (var p = new RunningProgram("compile")) {
 				Compile(p, Script.Replace("Take(int i)", "Take(int i"));
 				Assert.Contains(Trace(p), line => line.Contains("Error"));
 				Assert.Equal(1, p.ReadDouble("ScriptHasErrors"));
@@ -65,7 +65,7 @@ namespace LORREVEX
 
 		[Fact]
 		public void ScriptMembersByNameThroughTheMainForm() {
-			using (var p = new RunningProgram("s2")) {
+			using (var p = new RunningProgram("members")) {
 				Compile(p, Script);
 				Assert.Equal(1.5, p.ReadDouble("Gain"));
 				Assert.Equal("1.5", p.Read("Gain"));
@@ -98,7 +98,7 @@ namespace LORREVEX
 
 		[Fact]
 		public void ScriptMemberRules() {
-			using (var p = new RunningProgram("s2rules")) {
+			using (var p = new RunningProgram("memberrules")) {
 				Compile(p, Script);
 				// A method taking a string wins over those taking double or int.
 				p.Set("Take", "5");
@@ -123,7 +123,7 @@ namespace LORREVEX
 		[Fact]
 		public void ScriptDrivesTheTerminal() {
 			using (var server = new TestTelnetServer("$ "))
-			using (var p = new RunningProgram("s3", "<HostName>" + server.HostName + "</HostName>")) {
+			using (var p = new RunningProgram("driveterminal", "<HostName>" + server.HostName + "</HostName>")) {
 				Compile(p, Script);
 				p.Set("ExecuteUserScript[Talk]", null);
 				server.WaitFor("echo hi\r\n");
@@ -135,7 +135,7 @@ namespace LORREVEX
 
 		[Fact]
 		public void ScriptReadsTheTerminalsNumbers() {
-			using (var p = new RunningProgram("s3numbers")) {
+			using (var p = new RunningProgram("readnumbers")) {
 				Compile(p, Script.Replace("\"History\"", "\"KeywordTimeout\""));
 				p.Set("KeywordTimeout", "2500");
 				Assert.Equal("2500", p.Read("Answer"));
@@ -146,14 +146,14 @@ namespace LORREVEX
 		public void ScriptsAreKeptInTheSetupAndTheBaseScriptFile() {
 			string setup;
 			string tab = Script.Replace("Gain", "Gain2").Replace("Samples", "Samples2").Replace("Words", "Words2").Replace("Last", "Last2").Replace("Title", "Title2").Replace("void Take", "void Take2").Replace("Twice", "Twice2").Replace("Fail", "Fail2").Replace("Nap", "Nap2").Replace("Echo", "Echo2").Replace("Talk", "Talk2").Replace("Answer", "Answer2");
-			using (var p = new RunningProgram("s7", "") ) {
+			using (var p = new RunningProgram("keepscripts", "") ) {
 				Compile(p, Script);
 				string baseFile = Path.Combine(p.MainForm.Program.DataPath, "Telnet.BaseScript.cs");
 				Wait.Until(() => File.Exists(baseFile) && File.ReadAllText(baseFile) == Script, "the base script's file");
 				setup = p.SetupFile + ".saved";
 				File.WriteAllText(setup, "<TelnetOptionsData><ScriptEngineOptions><AddTabs><string>Extra</string></AddTabs><AddText><string /></AddText></ScriptEngineOptions></TelnetOptionsData>");
 			}
-			using (var p = new RunningProgram("s7")) {
+			using (var p = new RunningProgram("keepscripts")) {
 				p.MainForm.SafeVoidInvoke(() => p.MainForm.LoadPresetFromFile(setup, true));
 				p.MainForm.SafeVoidInvoke(() => {
 					SyntaxEdit extra = Ui.All<SyntaxEdit>(p.MainForm.ScriptEngine)[1];
@@ -162,7 +162,7 @@ namespace LORREVEX
 					p.MainForm.SavePresetToFile(setup);
 				});
 			}
-			using (var p = new RunningProgram("s7", "")) {
+			using (var p = new RunningProgram("keepscripts", "")) {
 				p.MainForm.SafeVoidInvoke(() => p.MainForm.LoadPresetFromFile(setup, true));
 				p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm, "&Script engine").PerformClick());
 				SyntaxEdit extra = Ui.All<SyntaxEdit>(p.MainForm.ScriptEngine)[1];
@@ -176,7 +176,7 @@ namespace LORREVEX
 
 		[Fact]
 		public void LaunchDebuggerReportsTheMissingClrDebugger() {
-			using (var p = new RunningProgram("s8")) {
+			using (var p = new RunningProgram("debugger")) {
 				Compile(p, Script);
 				p.MainForm.SafeVoidInvoke(() => Ui.MenuItem(p.MainForm.ScriptEngine, "&Launch debugger").PerformClick());
 				Assert.Contains("Can't find the CLR-Debugger", File.ReadAllText(p.LogFile));

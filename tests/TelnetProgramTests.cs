@@ -34,7 +34,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void StartsWithTheDefaultPresetInTheTerminalCard() {
-			using (var p = new RunningProgram("t1")) {
+			using (var p = new RunningProgram("start")) {
 				Assert.Equal(new Card[] { p.MainForm.Terminal, p.MainForm.ScriptEngine }, p.MainForm.Cards);
 				Assert.Equal("localhost", Options(p).TerminalOptions.HostName);
 				Assert.True(p.MainForm.Program.NoConfirm);
@@ -44,7 +44,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void SetupFileOnTheCommandLineIsLoaded() {
-			using (var p = new RunningProgram("t1", "<HostName>example:2323</HostName><SendTermination>LF</SendTermination>")) {
+			using (var p = new RunningProgram("start", "<HostName>example:2323</HostName><SendTermination>LF</SendTermination>")) {
 				Assert.Equal("example:2323", Options(p).TerminalOptions.HostName);
 				Assert.Equal("LF", p.Read("EndOfString"));
 			}
@@ -52,7 +52,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void BrokenSetupFallsBackLogsAndDisablesTheInterface() {
-			using (var p = new RunningProgram("t1broken", "", broken: true)) {
+			using (var p = new RunningProgram("brokensetup", "", broken: true)) {
 				Assert.Equal("localhost", Options(p).TerminalOptions.HostName);
 				string value;
 				var error = Assert.Throws<InvalidOperationException>(() => p.MainForm.GetValue("History", out value, false, "GetValue"));
@@ -89,7 +89,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void AutoOpenConnectsAndAnswersTheNegotiation() {
 			using (var server = new TestTelnetServer("Welcome\r\n$ "))
-			using (var p = new RunningProgram("t2", "<HostName>" + server.HostName + "</HostName><AutoOpen>true</AutoOpen>")) {
+			using (var p = new RunningProgram("open", "<HostName>" + server.HostName + "</HostName><AutoOpen>true</AutoOpen>")) {
 				p.WaitForHistory("Welcome" + Environment.NewLine + "$ ");
 				Assert.Equal(1, p.ReadDouble("IsOpen"));
 				// WONT terminal type, DO echo.
@@ -100,7 +100,7 @@ namespace LORREVEX.Tests {
 
 		[Fact]
 		public void UnreachableHostGivesConnectTimeout() {
-			using (var p = new RunningProgram("t2", "<HostName>127.0.0.1:" + UnusedPort() + "</HostName>")) {
+			using (var p = new RunningProgram("open", "<HostName>127.0.0.1:" + UnusedPort() + "</HostName>")) {
 				p.MainForm.SafeVoidInvoke(((Button)Find(p.MainForm.Terminal, "openButton")).PerformClick);
 				Assert.Contains("Connect timeout...", p.Read("History"));
 				Assert.Equal(0, p.ReadDouble("IsOpen"));
@@ -110,7 +110,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void LogsInWithUserAndPassword() {
 			using (var server = new TestTelnetServer("Debian\r\nlogin: "))
-			using (var p = new RunningProgram("t3", "<HostName>" + server.HostName + "</HostName><User>tester</User><Password>secret</Password>")) {
+			using (var p = new RunningProgram("login", "<HostName>" + server.HostName + "</HostName><User>tester</User><Password>secret</Password>")) {
 				p.Raise("Open");
 				server.WaitFor("tester\r\n");
 				server.Send("Password: ");
@@ -122,7 +122,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void SendsWithTheEndOfStringAndRemembersTheInput() {
 			using (var server = new TestTelnetServer("$ "))
-			using (var p = new RunningProgram("t4", "<HostName>" + server.HostName + "</HostName>")) {
+			using (var p = new RunningProgram("send", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
 				p.WaitForHistory("$ ");
 				p.Set("Write", "echo hello");
@@ -150,7 +150,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void HistoryShowsTextWithoutBackspacesColoursAndOddLineEnds() {
 			using (var server = new TestTelnetServer("abc\bd\r\n\x1B[01;34mblue\x1B[0m\n\rend\0"))
-			using (var p = new RunningProgram("t5", "<HostName>" + server.HostName + "</HostName>")) {
+			using (var p = new RunningProgram("history", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
 				string nl = Environment.NewLine;
 				p.WaitForHistory("end" + nl);
@@ -175,7 +175,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void ClearMovesTheHistoryToTheLoggingAndCloseEndsTheSession() {
 			using (var server = new TestTelnetServer("hello\r\n"))
-			using (var p = new RunningProgram("t6", "<HostName>" + server.HostName + "</HostName>")) {
+			using (var p = new RunningProgram("clearclose", "<HostName>" + server.HostName + "</HostName>")) {
 				p.Raise("Open");
 				p.WaitForHistory("hello");
 				p.MainForm.SafeVoidInvoke(((Button)Find(p.MainForm.Terminal, "clearButton")).PerformClick);
@@ -192,7 +192,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void VirtualInterfaceByNameThroughTheMainForm() {
 			using (var server = new TestTelnetServer("$ ls\r\nfile\r\n$ "))
-			using (var p = new RunningProgram("t9", "<HostName>" + server.HostName + "</HostName>")) {
+			using (var p = new RunningProgram("routing", "<HostName>" + server.HostName + "</HostName>")) {
 				Assert.Equal(new[] { "Open", "Close", "Clear", "UpdateHistory", "ClearLogging", "Keyword", "KeywordTimeout", "EndOfString", "Write", "HostName", "HistoryBufferSize", "SaveLogging", "Read", "History", "ReadToKeyword", "HistoryEnd", "GetLogging", "CheckHistoryEnd", "DataAvailable", "BytesAvailable", "IsOpen" }, p.MainForm.Terminal.VirtualInterfaceNames);
 				Assert.Equal(0, p.MainForm.SetValue("NoSuchName", "1", false, "SetValue"));
 				var noKeyword = Assert.Throws<Exception>(() => p.ReadDouble("ReadToKeyword"));
@@ -233,7 +233,7 @@ namespace LORREVEX.Tests {
 		[Fact]
 		public void TelnetInterfaceDrivesTheTerminalFromAnotherThread() {
 			using (var server = new TestTelnetServer("$ "))
-			using (var p = new RunningProgram("t10")) {
+			using (var p = new RunningProgram("telnetinterface")) {
 				var telnet = new TelnetInterface(p.MainForm);
 				telnet.SetHostName(server.HostName);
 				telnet.OpenSession();
