@@ -414,8 +414,9 @@ namespace LORREVEX.Framework.Forms
         var lines = syntaxEdit.Lines;
         var line = lines[pos.Y];
         int wordStart, wordEnd;
-        // GetWord returns inclusive bounds, hence the length wordEnd - wordStart + 1. The declaration lookup
-        // gets X + 1, so it receives the position one character to the right of the caret.
+        // GetWord returns inclusive bounds, hence the length wordEnd - wordStart + 1. The
+        // declaration lookup gets X + 1, so it receives the position one character to the right
+        // of the caret.
         if (syntaxEdit.Lines.GetWord(pos.Y, pos.X, out wordStart, out wordEnd))
         {
           var word = line.Substring(wordStart, wordEnd - wordStart + 1);
